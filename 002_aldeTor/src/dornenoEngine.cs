@@ -291,7 +291,7 @@ namespace aldeTor
     {
 			hw_initialize();
 			render.Initialize();
-			if (render.error != RenderError.NoError)
+			if (render.error != RenderSystemError.None)
 				return -1;
       input.Initialize();
       sound.Initialize();
@@ -510,7 +510,7 @@ namespace aldeTor
       load_ticks = 0;
     }
 
-    static public void UpdateLoadProgress(float increment)
+    static public void UpdateLoadProgress(float increment = 0f)
     {
       load_progress += increment;
       // Progress is clamped to 1 so repeated increments never go past complete.

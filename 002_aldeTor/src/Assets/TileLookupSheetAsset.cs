@@ -491,22 +491,22 @@ namespace aldeTor.Assets {
         /// </summary>
         void build_exterior_trim_mask(TileMap map, int x, int y, TileMaterialSet material, out UInt32 mask) {
             mask = 0;
-            if (CompareTileMaterial(map, x - 1, y, material)) mask |= (uint)TileBorderMask.West;
-            if (CompareTileMaterial(map, x + 1, y, material)) mask |= (uint)TileBorderMask.East;
+            if (CompareTileMaterial(map, x - 1, y, material)) mask |= (uint)TileBorderMask.Left;
+            if (CompareTileMaterial(map, x + 1, y, material)) mask |= (uint)TileBorderMask.Right;
 
-            if (CompareTileMaterial(map, x, y - 1, material)) mask |= (uint)TileBorderMask.North;
-            if (CompareTileMaterial(map, x, y + 1, material)) mask |= (uint)TileBorderMask.South;
+            if (CompareTileMaterial(map, x, y - 1, material)) mask |= (uint)TileBorderMask.Bottom;
+            if (CompareTileMaterial(map, x, y + 1, material)) mask |= (uint)TileBorderMask.Top;
 
             // if no vertical edge is set, test for corner edges
-            if (!((mask & ((uint)TileBorderMask.West + (uint)TileBorderMask.North)) != 0) &&
-                CompareTileMaterial(map, x - 1, y - 1, material)) mask |= (uint)TileBorderMask.NorthWest;
-            if (!((mask & ((uint)TileBorderMask.East + (uint)TileBorderMask.North)) != 0) &&
-                CompareTileMaterial(map, x + 1, y - 1, material)) mask |= (uint)TileBorderMask.NorthEast;
+            if (!((mask & ((uint)TileBorderMask.Left + (uint)TileBorderMask.Bottom)) != 0) &&
+                CompareTileMaterial(map, x - 1, y - 1, material)) mask |= (uint)TileBorderMask.Left_Bottom_Corner;
+            if (!((mask & ((uint)TileBorderMask.Right + (uint)TileBorderMask.Bottom)) != 0) &&
+                CompareTileMaterial(map, x + 1, y - 1, material)) mask |= (uint)TileBorderMask.Right_Bottom_Corner;
 
-            if (!((mask & ((uint)TileBorderMask.West + (uint)TileBorderMask.South)) != 0) &&
-                CompareTileMaterial(map, x - 1, y + 1, material)) mask |= (uint)TileBorderMask.SouthWest;
-            if (!((mask & ((uint)TileBorderMask.East + (uint)TileBorderMask.South)) != 0) &&
-                CompareTileMaterial(map, x + 1, y + 1, material)) mask |= (uint)TileBorderMask.SouthEast;
+            if (!((mask & ((uint)TileBorderMask.Left + (uint)TileBorderMask.Top)) != 0) &&
+                CompareTileMaterial(map, x - 1, y + 1, material)) mask |= (uint)TileBorderMask.Left_Top_Corner;
+            if (!((mask & ((uint)TileBorderMask.Right + (uint)TileBorderMask.Top)) != 0) &&
+                CompareTileMaterial(map, x + 1, y + 1, material)) mask |= (uint)TileBorderMask.Right_Top_Corner;
         }
 
 
@@ -519,20 +519,20 @@ namespace aldeTor.Assets {
 
             if (tile == null) { GetTile(map, x, y, out tile); }
 
-            if (!CheckTileMaterialSameOrLayerGreater(map, x - 1, y, tile)) mask |= (uint)TileBorderMask.West;
-            if (!CheckTileMaterialSameOrLayerGreater(map, x + 1, y, tile)) mask |= (uint)TileBorderMask.East;
-            if (!CheckTileMaterialSameOrLayerGreater(map, x, y - 1, tile)) mask |= (uint)TileBorderMask.North;
-            if (!CheckTileMaterialSameOrLayerGreater(map, x, y + 1, tile)) mask |= (uint)TileBorderMask.South;
+            if (!CheckTileMaterialSameOrLayerGreater(map, x - 1, y, tile)) mask |= (uint)TileBorderMask.Left;
+            if (!CheckTileMaterialSameOrLayerGreater(map, x + 1, y, tile)) mask |= (uint)TileBorderMask.Right;
+            if (!CheckTileMaterialSameOrLayerGreater(map, x, y - 1, tile)) mask |= (uint)TileBorderMask.Bottom;
+            if (!CheckTileMaterialSameOrLayerGreater(map, x, y + 1, tile)) mask |= (uint)TileBorderMask.Top;
 
-            if (!((mask & ((uint)TileBorderMask.West + (uint)TileBorderMask.North)) != 0) &&
-                !CheckTileMaterialSameOrLayerGreater(map, x - 1, y - 1, tile)) mask |= (uint)TileBorderMask.NorthWest;
-            if (!((mask & ((uint)TileBorderMask.East + (uint)TileBorderMask.North)) != 0) &&
-                !CheckTileMaterialSameOrLayerGreater(map, x + 1, y - 1, tile)) mask |= (uint)TileBorderMask.NorthEast;
+            if (!((mask & ((uint)TileBorderMask.Left + (uint)TileBorderMask.Bottom)) != 0) &&
+                !CheckTileMaterialSameOrLayerGreater(map, x - 1, y - 1, tile)) mask |= (uint)TileBorderMask.Left_Bottom_Corner;
+            if (!((mask & ((uint)TileBorderMask.Right + (uint)TileBorderMask.Bottom)) != 0) &&
+                !CheckTileMaterialSameOrLayerGreater(map, x + 1, y - 1, tile)) mask |= (uint)TileBorderMask.Right_Bottom_Corner;
 
-            if (!((mask & ((uint)TileBorderMask.West + (uint)TileBorderMask.South)) != 0) &&
-                !CheckTileMaterialSameOrLayerGreater(map, x - 1, y + 1, tile)) mask |= (uint)TileBorderMask.SouthWest;
-            if (!((mask & ((uint)TileBorderMask.East + (uint)TileBorderMask.South)) != 0) &&
-                !CheckTileMaterialSameOrLayerGreater(map, x + 1, y + 1, tile)) mask |= (uint)TileBorderMask.SouthEast;
+            if (!((mask & ((uint)TileBorderMask.Left + (uint)TileBorderMask.Top)) != 0) &&
+                !CheckTileMaterialSameOrLayerGreater(map, x - 1, y + 1, tile)) mask |= (uint)TileBorderMask.Left_Top_Corner;
+            if (!((mask & ((uint)TileBorderMask.Right + (uint)TileBorderMask.Top)) != 0) &&
+                !CheckTileMaterialSameOrLayerGreater(map, x + 1, y + 1, tile)) mask |= (uint)TileBorderMask.Right_Top_Corner;
         }
 
         /// <summary>
@@ -544,20 +544,20 @@ namespace aldeTor.Assets {
 
             if (tile == null) { GetTile(map, x, y, out tile); }
 
-            if (!CheckTileMaterialSameOrLayerGreater(map, x - 1, y, tile)) mask |= (uint)TileBorderMask.West;
-            if (!CheckTileMaterialSameOrLayerGreater(map, x + 1, y, tile)) mask |= (uint)TileBorderMask.East;
-            if (!CheckTileMaterialSameOrLayerGreater(map, x, y - 1, tile)) mask |= (uint)TileBorderMask.North;
-            if (!CheckTileMaterialSameOrLayerGreater(map, x, y + 1, tile)) mask |= (uint)TileBorderMask.South;
+            if (!CheckTileMaterialSameOrLayerGreater(map, x - 1, y, tile)) mask |= (uint)TileBorderMask.Left;
+            if (!CheckTileMaterialSameOrLayerGreater(map, x + 1, y, tile)) mask |= (uint)TileBorderMask.Right;
+            if (!CheckTileMaterialSameOrLayerGreater(map, x, y - 1, tile)) mask |= (uint)TileBorderMask.Bottom;
+            if (!CheckTileMaterialSameOrLayerGreater(map, x, y + 1, tile)) mask |= (uint)TileBorderMask.Top;
 
-            if (!((mask & ((uint)TileBorderMask.West + (uint)TileBorderMask.North)) != 0) &&
-                !CheckTileMaterialSameOrLayerGreater(map, x - 1, y - 1, tile)) mask |= (uint)TileBorderMask.NorthWest;
-            if (!((mask & ((uint)TileBorderMask.East + (uint)TileBorderMask.North)) != 0) &&
-                !CheckTileMaterialSameOrLayerGreater(map, x + 1, y - 1, tile)) mask |= (uint)TileBorderMask.NorthEast;
+            if (!((mask & ((uint)TileBorderMask.Left + (uint)TileBorderMask.Bottom)) != 0) &&
+                !CheckTileMaterialSameOrLayerGreater(map, x - 1, y - 1, tile)) mask |= (uint)TileBorderMask.Left_Bottom_Corner;
+            if (!((mask & ((uint)TileBorderMask.Right + (uint)TileBorderMask.Bottom)) != 0) &&
+                !CheckTileMaterialSameOrLayerGreater(map, x + 1, y - 1, tile)) mask |= (uint)TileBorderMask.Right_Bottom_Corner;
 
-            if (!((mask & ((uint)TileBorderMask.West + (uint)TileBorderMask.South)) != 0) &&
-                !CheckTileMaterialSameOrLayerGreater(map, x - 1, y + 1, tile)) mask |= (uint)TileBorderMask.SouthWest;
-            if (!((mask & ((uint)TileBorderMask.East + (uint)TileBorderMask.South)) != 0) &&
-                !CheckTileMaterialSameOrLayerGreater(map, x + 1, y + 1, tile)) mask |= (uint)TileBorderMask.SouthEast;
+            if (!((mask & ((uint)TileBorderMask.Left + (uint)TileBorderMask.Top)) != 0) &&
+                !CheckTileMaterialSameOrLayerGreater(map, x - 1, y + 1, tile)) mask |= (uint)TileBorderMask.Left_Top_Corner;
+            if (!((mask & ((uint)TileBorderMask.Right + (uint)TileBorderMask.Top)) != 0) &&
+                !CheckTileMaterialSameOrLayerGreater(map, x + 1, y + 1, tile)) mask |= (uint)TileBorderMask.Right_Top_Corner;
         }
 
         /// <summary>

@@ -228,7 +228,7 @@ namespace aldeTor.GameObjects
 		 *
 		 * @param link_index: insert before (or after if negative) ith object.
 		 */
-		public void AddKid(GameObject game_object, int link_index)
+		public void AddKid(GameObject game_object, int link_index = -1)
 		{
 			// link_index is clamped to [-(Count+1), Count], and negatives count from the end: -1
 			// with 3 kids gives index 3, the end.
@@ -277,7 +277,7 @@ namespace aldeTor.GameObjects
 		 *
 		 * returns false if not created, true on success.
 		 */
-		public bool CreateKid<T>(ref T game_object, int link_index) where T : GameObject, new()
+		public bool CreateKid<T>(ref T game_object, int link_index = -1) where T : GameObject, new()
 		{
 			// Always creates a new object and always returns true; whatever game_object held
 			// before is overwritten.
@@ -307,7 +307,7 @@ namespace aldeTor.GameObjects
 		 *
 		 * @return true if the object was found
 		 */
-		public bool FindKid<T>(string name, ref T game_object, int max_depth) where T : GameObject
+		public bool FindKid<T>(string name, ref T game_object, int max_depth = 0) where T : GameObject
 		{
 			// Breadth-first per level: all direct kids are checked before any subtree. A max_depth
 			// of 0 still searches the direct kids; a negative value never reaches 0, so the search

@@ -6,7 +6,6 @@ using aldeTor.Helpers;
 using aldeTor.Triggers;
 using aldeTor.Scenes;
 using aldeTor.Scripting;
-using aldeTor.Actors;
 
 
 namespace aldeTor.GameObjects

@@ -2,7 +2,6 @@ using aldeTor.Helpers;
 using aldeTor.Triggers;
 using aldeTor.Scenes;
 using aldeTor.Scripting;
-using aldeTor.Actors;
 
 namespace aldeTor.GameObjects
 {

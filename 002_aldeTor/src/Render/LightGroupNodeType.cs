@@ -5,7 +5,6 @@ using Sce.PlayStation.Core.Input;
 
 using aldeTor.Mathematics;
 using aldeTor.Assets;
-using aldeTor.Tree;
 using aldeTor.Time;
 
 namespace aldeTor.Render

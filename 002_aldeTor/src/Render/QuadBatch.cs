@@ -3,8 +3,6 @@ using System;
 using Sce.PlayStation.Core;
 using Sce.PlayStation.Core.Graphics;
 
-using aldeTor.Core;
-using aldeTor.Enums;
 using aldeTor.GameObjects;
 using aldeTor.Mathematics;
 using aldeTor.Assets;

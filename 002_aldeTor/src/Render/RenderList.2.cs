@@ -1,7 +1,6 @@
 using aldeTor.Mathematics;
 using aldeTor.Assets;
 using aldeTor.Collision;
-using aldeTor.Tree;
 
 namespace aldeTor.Render
 {

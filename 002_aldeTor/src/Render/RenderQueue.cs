@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using aldeTor.GameObjects ;
-using aldeTor.LoggingSystem;
 
 namespace aldeTor.Render
 {

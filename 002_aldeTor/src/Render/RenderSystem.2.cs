@@ -1,12 +1,10 @@
 using Sce.PlayStation.Core;
 using Sce.PlayStation.Core.Graphics;
 using Sce.PlayStation.Core.Imaging;
-using Sce.PlayStation.Core.Threading;
 
 using aldeTor.Assets;
 using aldeTor.Mathematics;
 using aldeTor.TileMaps;
-using aldeTor.Tree;
 
 namespace aldeTor.Render
 {

@@ -782,12 +782,12 @@ namespace aldeTor.Render
         {
             switch (mode)
             {
-                // Any mode not listed falls through to Solid, which turns blending off.
+                // Any mode not listed falls through to None, which turns blending off.
                 default:
-                case BlendMode.Solid:
+                case BlendMode.None:
                     graphics.Disable(PSMRenderer.EnableMode.Blend);
                     break;
-                case BlendMode.Alpha:
+                case BlendMode.Blend:
                     graphics.Enable(PSMRenderer.EnableMode.Blend);
                     graphics.SetBlendFunc(PSMRenderer.BlendFuncMode.Add, PSMRenderer.BlendFuncFactor.SrcAlpha, PSMRenderer.BlendFuncFactor.OneMinusSrcAlpha);
                     break;
@@ -795,17 +795,17 @@ namespace aldeTor.Render
                     graphics.Enable(PSMRenderer.EnableMode.Blend);
                     graphics.SetBlendFunc(PSMRenderer.BlendFuncMode.Add, PSMRenderer.BlendFuncFactor.SrcAlpha, PSMRenderer.BlendFuncFactor.One);
                     break;
-                case BlendMode.Subtract:
+                case BlendMode.Sub:
                     graphics.Enable(PSMRenderer.EnableMode.Blend);
                     // ReverseSubtract gives destination minus source times alpha, which darkens
                     // the target.
                     graphics.SetBlendFunc(PSMRenderer.BlendFuncMode.ReverseSubtract, PSMRenderer.BlendFuncFactor.SrcAlpha, PSMRenderer.BlendFuncFactor.One);
                     break;
-                case BlendMode.Multiply:
+                case BlendMode.Mult:
                     graphics.Enable(PSMRenderer.EnableMode.Blend);
                     graphics.SetBlendFunc(PSMRenderer.BlendFuncMode.Add, PSMRenderer.BlendFuncFactor.DstColor, PSMRenderer.BlendFuncFactor.Zero);
                     break;
-                case BlendMode.HardProof:
+                case BlendMode.AddRGB_ReplaceA:
                     graphics.Enable(PSMRenderer.EnableMode.Blend);
                     // RGB is added at full strength, while the written alpha is the source alpha
                     // alone.

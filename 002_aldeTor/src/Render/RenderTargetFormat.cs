@@ -4,7 +4,6 @@ using Sce.PlayStation.Core.Imaging;
 
 using aldeTor.Assets;
 using aldeTor.Mathematics;
-using aldeTor.Tree;
 using aldeTor.Render;
 using aldeTor.TileMaps;
 using aldeTor.Time;

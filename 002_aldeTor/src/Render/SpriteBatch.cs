@@ -7,9 +7,6 @@ using Sce.PlayStation.Core.Input;
 using Sce.PlayStation.Core.Environment;
 using Sce.PlayStation.Core.Audio;
 using Sce.PlayStation.Core.Imaging;
-using Sce.PlayStation.Core.Maths;
-using Sce.PlayStation.Core.Text;
-using Sce.PlayStation.Core.Vsh;
 
 using aldeTor.Assets;
 using aldeTor.TileMaps;

@@ -2,7 +2,6 @@ using System;
 using Sce.PlayStation.Core;
 using aldeTor;
 using aldeTor.Render;
-using aldeTor.Script;
 
 
 namespace aldeTor.Scripting

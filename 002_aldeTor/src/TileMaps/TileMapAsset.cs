@@ -31,3 +31,14 @@ namespace aldeTor.TileMaps
         Mirror
     }
 }
+
+namespace aldeTor.Assets
+{
+    /// <summary>
+    /// A tile map under a name, so that map objects can share it; its holders see a replaced map.
+    /// </summary>
+    public class TileMapAsset : Asset
+    {
+        public TileMap map;
+    }
+}

@@ -261,14 +261,14 @@ namespace aldeTor.GameObjects
 			do_down = FireFireblast(MoveDir.Down);
 			if (do_down)
 			{
-				grown_mask |= TileBorderMask.Down;
+				grown_mask |= TileBorderMask.Bottom;
 			}
 
 			bool do_up;
 			do_up = FireFireblast(MoveDir.Up);
 			if (do_up)
 			{
-				grown_mask |= TileBorderMask.Up;
+				grown_mask |= TileBorderMask.Top;
 			}
 
 			grown = true;
@@ -458,42 +458,42 @@ namespace aldeTor.GameObjects
 					image.Set(11, 8, false, false);
 					break;
 
-				case TileBorderMask.Down:
+				case TileBorderMask.Bottom:
 					image.Set(10, 9, false, false);
 					break;
-				case TileBorderMask.Down | TileBorderMask.Left:
+				case TileBorderMask.Bottom | TileBorderMask.Left:
 					image.Set(12, 4, false, false);
 					break;
-				case TileBorderMask.Down | TileBorderMask.Right:
+				case TileBorderMask.Bottom | TileBorderMask.Right:
 					image.Set(12, 4, true, false);
 					break;
-				case TileBorderMask.Down | TileBorderMask.Left | TileBorderMask.Right:
+				case TileBorderMask.Bottom | TileBorderMask.Left | TileBorderMask.Right:
 					image.Set(13, 4, false, false);
 					break;
 				
-				case TileBorderMask.Up:
+				case TileBorderMask.Top:
 					image.Set(10, 9, false, true);
 					break;
-				case TileBorderMask.Up | TileBorderMask.Left:
+				case TileBorderMask.Top | TileBorderMask.Left:
 					image.Set(12, 4, false, true);
 					break;
-				case TileBorderMask.Up | TileBorderMask.Right:
+				case TileBorderMask.Top | TileBorderMask.Right:
 					image.Set(12, 4, true, true);
 					break;
-				case TileBorderMask.Up | TileBorderMask.Left | TileBorderMask.Right:
+				case TileBorderMask.Top | TileBorderMask.Left | TileBorderMask.Right:
 					image.Set(13, 4, false, true);
 					break;
 				
-				case TileBorderMask.Up | TileBorderMask.Down:
+				case TileBorderMask.Top | TileBorderMask.Bottom:
 					image.Set(11, 9, false, false);
 					break;
-				case TileBorderMask.Up | TileBorderMask.Down | TileBorderMask.Left:
+				case TileBorderMask.Top | TileBorderMask.Bottom | TileBorderMask.Left:
 					image.Set(14, 4, false, false);
 					break;
-				case TileBorderMask.Up | TileBorderMask.Down | TileBorderMask.Right:
+				case TileBorderMask.Top | TileBorderMask.Bottom | TileBorderMask.Right:
 					image.Set(14, 4, true, false);
 					break;
-				case TileBorderMask.Up | TileBorderMask.Down | TileBorderMask.Left | TileBorderMask.Right:
+				case TileBorderMask.Top | TileBorderMask.Bottom | TileBorderMask.Left | TileBorderMask.Right:
 				// The default also covers an empty mask, so a centre blast that grew nowhere shows
 				// the full cross sprite.
 				default:
