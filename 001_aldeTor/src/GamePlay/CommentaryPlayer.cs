@@ -128,7 +128,7 @@ namespace GamePlay
                 categories[s] = new CommentaryCategory();
             }
 
-            channel = (uint)GameSoundChannels.SpeechSystem;
+            channel = (uint)GameSoundChannels.Commentary1;
 			// Times in ms: 1.5 s backoff after each line, and idle lines every 15 to 20 s.
 			backoff_time = 1500;
 			countdown_min = 15000;

@@ -1,5 +1,11 @@
 namespace GamePlay
 {
+    public static class Constants
+    {
+        // milliseconds in one update at 60 updates a second
+        public const uint ticks_per_update = 16;
+    }
+
     /// <summary>
     /// Bit flags, so channels combine with | and test with &amp;.
     /// </summary>

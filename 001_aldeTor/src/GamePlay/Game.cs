@@ -10,7 +10,7 @@ using aldeTor.Input;
 using aldeTor.Mathematics;
 using aldeTor.Scenes;
 using aldeTor.TileMaps;
-using GamePlay.Achievements;
+using Achievements;
 
 namespace GamePlay
 {
@@ -180,7 +180,7 @@ namespace GamePlay
 			// Losing the follower ends the run at once, whatever lives remain.
 			state = GameState.GameOver;
 
-			Engine.sound.SoundStopByChannelMask( (int)ChannelEnum.ChannelGame );
+			Engine.sound.SoundStopByChannelMask( (int)GameSoundChannels.SFXChannels );
 			Engine.sound.SoundPlay( 8, "gameover", 0, save_data.sfx_volume );
 			music.StopMusic();
 			follower.colbox.active = false;
@@ -400,9 +400,10 @@ namespace GamePlay
 				
 				prec.lives--;
 				
-				// In action recipe a death with lives left restarts the level through the fade
-				// instead of ending the game. The corpse keeps the player's sprite row.
-				if ( prec.play_mode == PlayMode.ActionRecipe && prec.lives > 0 )
+				// In weak sauce, the mode that starts with lives to spare, a death with lives left
+				// restarts the level through the fade instead of ending the game. The corpse keeps
+				// the player's sprite row.
+				if ( prec.play_mode == PlayMode.WeakSauce && prec.lives > 0 )
 				{
 					prec.state = PlayerState.Dying;
 					Engine.triggers.ClearTrigger("fade_done");
@@ -413,7 +414,7 @@ namespace GamePlay
 
 					player.colbox.active = false;
 					player.hide = true;
-					Engine.sound.SoundStopByChannelMask( (int)ChannelEnum.ChannelGame );
+					Engine.sound.SoundStopByChannelMask( (int)GameSoundChannels.SFXChannels );
 					Engine.sound.SoundPlay( 8, "you_died", 0, save_data.sfx_volume );
 					
 					GameObject corpse = null;
@@ -444,7 +445,7 @@ namespace GamePlay
 
 				state = GameState.GameOver;
 	
-				Engine.sound.SoundStopByChannelMask( (int)ChannelEnum.ChannelGame );
+				Engine.sound.SoundStopByChannelMask( (int)GameSoundChannels.SFXChannels );
 				Engine.sound.SoundPlay( 8, "gameover", 0, save_data.sfx_volume );
 	
 				music.StopMusic();
@@ -484,7 +485,7 @@ namespace GamePlay
 
 			QuestUpdateReturnCode res = prec.quest.UpdateProgress( QuestType.CollectMonsterHides, hide.name );
 			
-			if ( res != QuestUpdateReturnCode.NoUpdate )
+			if ( res != QuestUpdateReturnCode.NoChange )
 			{
 				CreateFloatingScore( 1, hide.mat.x, hide.mat.y+2 );
 				prec.quest_points++;
@@ -702,7 +703,7 @@ namespace GamePlay
 			{
 				QuestUpdateReturnCode res = prec.quest.UpdateProgress( QuestType.CollectTreasures, treasure.name );
 				
-				if ( res != QuestUpdateReturnCode.NoUpdate )
+				if ( res != QuestUpdateReturnCode.NoChange )
 				{
 					CreateFloatingScore( 1, treasure.mat.x, treasure.mat.y+2 );
 					prec.quest_points++;
@@ -904,7 +905,7 @@ namespace GamePlay
 				// The wizard is excluded here because its kill sound comes from the lightning.
 				if ( !( monster is WizardObject ) )		// wizard kill sound is thunder from lightning
 				{
-					monster.TurnAwayFrom( cdata.parent_a.center );
+					monster.TurnAwayFrom( ((RenderObject)cdata.parent_a).center );
 					Engine.sound.SoundPlay( 128, "monster_die", 0, save_data.sfx_volume );
 				}
 				
@@ -957,7 +958,7 @@ namespace GamePlay
 			{
 				QuestUpdateReturnCode res = prec.quest.UpdateProgress( QuestType.KillMonsters, monster_name );
 				
-				if ( res != QuestUpdateReturnCode.NoUpdate )
+				if ( res != QuestUpdateReturnCode.NoChange )
 				{
 					CreateFloatingScore( 1, pos.x, pos.y+2 );
 					prec.quest_points++;
@@ -1185,13 +1186,13 @@ namespace GamePlay
 			// LEFT ANALOG
 
 			// down
-			Engine.input.InputMapAdd( new InputMap( Engine.input.hw_input.joysticks[0].axis[1], Engine.input.game_input.player_input[0].down, InputMapModeEnum.Window, 0.0f, 0.49f ) );
+			Engine.input.InputMapAdd( new InputMap( Engine.input.hw_input.joysticks[0].axis[1], Engine.input.game_input.player_input[0].down, InputMapModeEnum.ADD, 0.0f, 0.49f ) );
 			// up
-			Engine.input.InputMapAdd( new InputMap( Engine.input.hw_input.joysticks[0].axis[1], Engine.input.game_input.player_input[0].up, InputMapModeEnum.Window, 0.51f, 1.0f ) );
+			Engine.input.InputMapAdd( new InputMap( Engine.input.hw_input.joysticks[0].axis[1], Engine.input.game_input.player_input[0].up, InputMapModeEnum.ADD, 0.51f, 1.0f ) );
 			// left
-			Engine.input.InputMapAdd( new InputMap( Engine.input.hw_input.joysticks[0].axis[0], Engine.input.game_input.player_input[0].left, InputMapModeEnum.Window, 0.0f, 0.49f ) );
+			Engine.input.InputMapAdd( new InputMap( Engine.input.hw_input.joysticks[0].axis[0], Engine.input.game_input.player_input[0].left, InputMapModeEnum.ADD, 0.0f, 0.49f ) );
 			// right
-			Engine.input.InputMapAdd( new InputMap( Engine.input.hw_input.joysticks[0].axis[0], Engine.input.game_input.player_input[0].right, InputMapModeEnum.Window, 0.51f, 1.0f ) );
+			Engine.input.InputMapAdd( new InputMap( Engine.input.hw_input.joysticks[0].axis[0], Engine.input.game_input.player_input[0].right, InputMapModeEnum.ADD, 0.51f, 1.0f ) );
 
 			// KEYBOARD
 
@@ -1884,7 +1885,7 @@ namespace GamePlay
 					po.colbox.active = true;
 
 				po.face_dir = face_dir;
-				po.SetAnim( po.walk_animations[face_dir], true );
+				po.SetAnim( po.walk_animations[face_dir], true, true );
 
 				po.turn_history.Clear();
 				if ( prec.play_mode == PlayMode.RescueRelish )
@@ -2910,7 +2911,7 @@ namespace GamePlay
 				scene.Kill();
 			}
 
-			Engine.sound.SoundStopByChannelMask( (int)ChannelEnum.ChannelUI );
+			Engine.sound.SoundStopByChannelMask( (int)GameSoundChannels.MenuSFX );
 
 			Restart();
 			state = GameState.PlayingGame;
@@ -3032,7 +3033,7 @@ namespace GamePlay
 		
 		public static void UpdateVolumes( float mult )
 		{
-			Engine.sound.SoundSetVolByChannelMask( (int)ChannelEnum.ChannelGame, save_data.sfx_volume*mult );
+			Engine.sound.SoundSetVolByChannelMask( (int)GameSoundChannels.SFXChannels, save_data.sfx_volume*mult, 0 );
 			music.UpdateVolume(mult);
 		}
 		

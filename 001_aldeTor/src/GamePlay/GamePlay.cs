@@ -872,12 +872,24 @@ namespace GamePlay
 			keep_aspect = true;
 		}
 
+		// kept in save data as key = value text, video.txt
 		public void Load()
 		{
+			FileHelpers.LoadKeyValuePairs("/Documents/video.txt", "=", this);
 		}
 
 		public void Save()
 		{
+			string text = null;
+			ObjHelpers.ObjFieldsToKeyValuePairs(this, " = ", ref text);
+			try
+			{
+				System.IO.File.WriteAllText("/Documents/video.txt", text);
+			}
+			catch (System.Exception e)
+			{
+				Engine.ConsoleWriteLine("Video settings not saved: " + e.Message);
+			}
 		}
 
 		/// <summary>

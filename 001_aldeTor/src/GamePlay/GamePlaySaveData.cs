@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using aldeTor;
-using GamePlay.Achievements;
+using Achievements;
 using aldeTor.Helpers;
 using aldeTor.Mathematics;
 using aldeTor.GameObjects;
@@ -354,7 +354,7 @@ namespace GamePlay
             else
             {
                 // A CRC mismatch rejects the whole file and the defaults are kept.
-                if (!DataHelpers.unprepend_crc(ref data, ref text))
+                if (!DataHelpers.unprepend_crc(ref data, out text))
                 {
                     return false;
                 }

@@ -456,7 +456,7 @@ namespace Highscores
             }
             else
             { 
-                if (!DataHelpers.unprepend_crc( ref bytes, ref read_data))
+                if (!DataHelpers.unprepend_crc( ref bytes, out read_data))
                 {
                     return false;
                 }
@@ -703,7 +703,7 @@ namespace Highscores
         /// When network is set but no network table exists for the mode, the local table is saved
         /// instead.
         /// </summary>
-        public void SaveHighscoreTable(PlayMode mode, bool network)
+        public void SaveHighscoreTable(PlayMode mode, bool network = false)
         {
             HighscoreTable this_table;
 
@@ -905,7 +905,7 @@ namespace Highscores
         {
             // Id syncing and scoreboard pushes happen only on the front-end wait and high-score
             // entry screens. This keeps disk saves and table rewrites out of gameplay.
-            if (Game.state == GameState.FrontEndWait || Game.state == GameState.HighScoreEntry)
+            if (Game.state == GameState.TitleScreen || Game.state == GameState.HighScoreEntry)
             {
                 if (psm_scoreboard_interface.psn_userid != null && psm_scoreboard_interface.psn_userid.Length > 0)
                 {

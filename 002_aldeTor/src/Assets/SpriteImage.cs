@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace aldeTor.Assets
 {
     /// <summary>
@@ -22,6 +24,16 @@ namespace aldeTor.Assets
         public void Set(SpriteImage src)
         {
             Set(src.colomn, src.row, src.flip_x, src.flip_y);
+        }
+
+        // the image a table holds for key; false, and unchanged, when it holds none
+        public bool Set<T>(Dictionary<T, SpriteImage> images, T key)
+        {
+            SpriteImage src;
+            if (!images.TryGetValue(key, out src))
+                return false;
+            Set(src);
+            return true;
         }
     }
 }

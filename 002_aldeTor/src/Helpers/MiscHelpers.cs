@@ -125,7 +125,7 @@ namespace aldeTor.Helpers
 		public const float PI_OVER_4_x_3 = 2.3561945f;           // 3pi / 4
 
 		// returns a val in min <= . <= max
-		public static int StepThruRange(int current_val, int step, int min, int max, bool loop)
+		public static int StepThruRange(int current_val, int step, int min, int max, bool loop = false)
 		{
 			// Adding a negative step moves backwards through the range.
 			int newval = current_val + step;

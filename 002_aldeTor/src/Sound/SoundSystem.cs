@@ -196,7 +196,7 @@ namespace aldeTor.Sound
     /// Returns 0 when the sound is unknown or no channel can be had; 0 is never a valid id because
     /// next_id is incremented before use.
     /// </summary>
-    public uint SoundPlay(uint channel_mask, string name, int priority, float volume, float panning, bool loop)
+    public uint SoundPlay(uint channel_mask, string name, int priority, float volume, float panning = 0.0f, bool loop = false)
     {
       SoundData sound;
       if (FindSoundData(name, out sound) == false)

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
-using MTX_Mtrx34 = aldeTor.Mathematics.Mtrx34;
 using aldeTor;
-using aldeTor.Resources;
 using aldeTor.Mathematics;
 using aldeTor.Helpers;
-using StringHelpers = aldeTor.Helpers.StringHelpers;
 
 using GamePlay;
 

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MTX_Mtrx34 = aldeTor.Mathematics.Mtrx34;
 using aldeTor;
-using aldeTor.Resources;
 using aldeTor.Mathematics;
 using aldeTor.Helpers;
 using ArrayHelpers = aldeTor.Helpers.ArrayHelpers;
-using StringHelpers = aldeTor.Helpers.StringHelpers;
 using GamePlay;
 
 /**

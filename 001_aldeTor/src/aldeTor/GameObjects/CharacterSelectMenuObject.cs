@@ -9,10 +9,8 @@ using aldeTor.Assets;
 using aldeTor.GameObjects;
 using aldeTor.Helpers;
 using aldeTor.Mathematics;
-using PeldariaFramework;
 using GamePlay;
 
-using GpErrorNames;
 
 namespace aldeTor.GameObjects
 {	
@@ -61,7 +59,7 @@ namespace aldeTor.GameObjects
 			
 			GamePlay.PlayerRecord p = GamePlay.Game.GetPlayerRecord(0);
 			
-			if (FindKid<TextObject>("character_descr", out t, 0))
+			if (FindKid<TextObject>("character_descr", ref t, 0))
 			{
 				// 0 is Random; other ids are shifted down by one into character_names.
 				if (current_character > 0)
@@ -74,7 +72,7 @@ namespace aldeTor.GameObjects
 					t.text = "Random";
 				}
 			}
-			if (FindKid<SpriteObject>("character_sprite", out s, 0))
+			if (FindKid<SpriteObject>("character_sprite", ref s, 0))
 			{
 				if (current_character > 0)
 				{
@@ -89,7 +87,7 @@ namespace aldeTor.GameObjects
 					s.image.colomn = 12;
 				}
 			}
-			if (FindKid<SpriteObject>("character_left", out s, 0))
+			if (FindKid<SpriteObject>("character_left", ref s, 0))
 			{
 				if (current_index == 0)
 				{
@@ -100,7 +98,7 @@ namespace aldeTor.GameObjects
 					s.hide = false;
 				}
 			}
-			if (FindKid<SpriteObject>("character_right", out s, 0))
+			if (FindKid<SpriteObject>("character_right", ref s, 0))
 			{
 				if (current_index == num_characters-1)
 				{

@@ -39,10 +39,10 @@ public class DoorObject : GameSpriteObject
 		// off, until the rescue is done; then it appears and grants a key, so it opens this same
 		// frame.
 		if (player.play_mode == PlayMode.RescueRelish &&
-			player.level_type != GamePlay.LevelType.NORMAL)
+			player.level_type != GamePlay.LevelType.Dungeon)
 		{
 			PointLightObject door_light = null;
-			GameObject.FindObject<PointLightObject>(this.light_id, out door_light);
+			GameObject.FindObject<PointLightObject>(this.light_id, ref door_light);
 
 			if (!player.rescue_relish_rescue_done)
 			{

@@ -4,10 +4,8 @@ using Sce.PlayStation.Core.Graphics;
 using aldeTor;
 using aldeTor.Input;
 using aldeTor.Mathematics;
-using aldeTor.Managers;
-using aldeTor.Collisions;
 using aldeTor.TileMaps;
-using aldeTor.GamePlay;
+using GamePlay;
 using aldeTor.Helpers;
 using aldeTor.Scenes;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using aldeTor.TileMaps;
 using aldeTor.Scenes;
-using aldeTor.Geometry2D;
 using aldeTor.Mathematics;
 using aldeTor.Assets;
 using GamePlay;

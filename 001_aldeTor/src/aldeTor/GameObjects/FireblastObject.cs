@@ -1,7 +1,6 @@
 using aldeTor.Assets;
 using aldeTor.Helpers;
 using aldeTor.Mathematics;
-using aldeTor.Rendering;
 using aldeTor.Scenes;
 
 using Sce.PlayStation.Core;

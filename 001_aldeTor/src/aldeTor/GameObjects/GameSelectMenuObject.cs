@@ -8,7 +8,6 @@ using aldeTor.Assets;
 using aldeTor.GameObjects;
 using aldeTor.Helpers;
 using aldeTor.Mathematics;
-using PeldariaFramework;
 using GamePlay;
 
 namespace aldeTor.GameObjects
@@ -60,11 +59,11 @@ namespace aldeTor.GameObjects
 			GamePlay.PlayerRecord p = GamePlay.Game.GetPlayerRecord(0);
 			
 			// need to get unlock status
-			if (FindKid<TextObject>("gmode_advance", out t, 0))
+			if (FindKid<TextObject>("gmode_advance", ref t, 0))
 			{
 				t.text = game_mode.label;
 			}
-			if (FindKid<TextObject>("gmode_descr", out t, 0))
+			if (FindKid<TextObject>("gmode_descr", ref t, 0))
 			{
 				// A mode unlocks once the deepest level reached in unlock_mode is at least
 				// unlock_level, or when unlock_all_modes is set.
@@ -78,11 +77,11 @@ namespace aldeTor.GameObjects
 					t.text = game_mode.locked_descr;
 				}
 			}
-			if (FindKid<SpriteObject>("gmode_plaque", out s, 0))
+			if (FindKid<SpriteObject>("gmode_plaque", ref s, 0))
 			{
 				s.image.Set(game_mode.image);
 			}
-			if (FindKid<SpriteObject>("gmode_left", out s, 0))
+			if (FindKid<SpriteObject>("gmode_left", ref s, 0))
 			{
 				if (current_game_mode == 0)
 				{
@@ -93,7 +92,7 @@ namespace aldeTor.GameObjects
 					s.hide = false;
 				}
 			}
-			if (FindKid<SpriteObject>("gmode_right", out s, 0))
+			if (FindKid<SpriteObject>("gmode_right", ref s, 0))
 			{
 				if (current_game_mode == num_game_modes-1)
 				{
@@ -160,7 +159,7 @@ namespace aldeTor.GameObjects
 			
 			// if we can't play it, blank the panel
 			SpriteObject s = null;
-			if (FindKid<SpriteObject>("gmode_plaque", out s, 0))
+			if (FindKid<SpriteObject>("gmode_plaque", ref s, 0))
 			{
 				// && binds tighter than ||, so unlock_all_modes shows the image even when item 0
 				// is not selected.

@@ -2,13 +2,11 @@ using Sce.PlayStation.Core.Audio;
 using Sce.PlayStation.Core.Graphics;
 using aldeTor;
 using aldeTor.Scenes;
-using aldeTor.Renderers;
-using aldeTor.Collisions;
 using aldeTor.Assets;
 using aldeTor.Mathematics;
+using aldeTor.Helpers;
 using mat=aldeTor.Mathematics;
-using aldeTor.GamePlay;
-using aldeTor.Jazz;
+using GamePlay;
 
 namespace aldeTor.GameObjects
 {

@@ -3,13 +3,10 @@ using Sce.PlayStation.Core.Graphics;
 using Sce.PlayStation.Core.Audio;
 using aldeTor;
 using aldeTor.Scenes;
-using aldeTor.Renderers;
-using aldeTor.Collisions;
 using aldeTor.Assets;
 using aldeTor.Mathematics;
 using mat=aldeTor.Mathematics;
-using aldeTor.GamePlay;
-using aldeTor.Jazz;
+using GamePlay;
 
 namespace aldeTor.GameObjects
 {

@@ -1,6 +1,5 @@
 using aldeTor.Assets;
 using aldeTor.Helpers;
-using aldeTor.Rendering;
 using aldeTor.Scenes;
 
 using Sce.PlayStation.Core;

@@ -7,7 +7,6 @@ using aldeTor.Input;
 using aldeTor.Mathematics;
 using aldeTor.Scenes;
 using GamePlay;
-using aldeTor.Conditions;
 
 namespace aldeTor.GameObjects
 {

@@ -7,7 +7,6 @@ using Sce.PlayStation.HighLevel.JsonHelper;
 using aldeTor;
 using aldeTor.Mathematics;
 using aldeTor.Assets;
-using PeldariaFramework;
 using GamePlay;
 
 namespace aldeTor.GameObjects
@@ -52,13 +51,13 @@ namespace aldeTor.GameObjects
 			// Values are shown as enum member names, indexed by value. This assumes the enum
 			// values run 0, 1, 2 and so on, and the value kids have to exist.
 			string[] arr = Enum.GetNames(typeof(PracticeSizes));
-			FindKid<TextObject>("size_val", out t, 0); t.text = arr[size];
+			FindKid<TextObject>("size_val", ref t, 0); t.text = arr[size];
 			
 			arr = Enum.GetNames(typeof(PracticeMonsters));
-			FindKid<TextObject>("monsters_val", out t, 0); t.text = arr[monsters];
+			FindKid<TextObject>("monsters_val", ref t, 0); t.text = arr[monsters];
 			
 			arr = Enum.GetNames(typeof(PracticeLights));
-			FindKid<TextObject>("lights_val", out t, 0); t.text = arr[lights];
+			FindKid<TextObject>("lights_val", ref t, 0); t.text = arr[lights];
 		}
 			
 		public override void Loop(uint time_delta)

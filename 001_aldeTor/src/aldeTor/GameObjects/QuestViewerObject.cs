@@ -33,7 +33,7 @@ namespace aldeTor.GameObjects
                 textObject.Kill();
             }
             base.FindKid("quest_target_collect", ref textObject, 0);
-            if (subQuest.type != GamePlay.QuestType.CollectNormalMonsters && subQuest.type != GamePlay.QuestType.CollectMonsterHides)
+            if (subQuest.type != GamePlay.QuestType.CollectTreasures && subQuest.type != GamePlay.QuestType.CollectMonsterHides)
             {
                 textObject.Kill();
             }

@@ -8,7 +8,6 @@ using aldeTor;
 using aldeTor.Mathematics;
 using aldeTor.Assets;
 
-using PeldariaFramework;
 
 namespace aldeTor.GameObjects
 {
@@ -65,7 +64,7 @@ namespace aldeTor.GameObjects
 			Engine.triggers.ClearTrigger(mi.select_trigger);
 			Engine.triggers.SetTrigger(mi.unselect_trigger);
 			
-			TextObject t = null; FindKid<TextObject>(mi.item, out t, 0);
+			TextObject t = null; FindKid<TextObject>(mi.item, ref t, 0);
 			if (t == null)
 			{
 				return;
@@ -91,7 +90,7 @@ namespace aldeTor.GameObjects
 			Engine.triggers.ClearTrigger(mi.unselect_trigger);
 			Engine.triggers.SetTrigger(mi.select_trigger);
 			
-			TextObject t = null; FindKid<TextObject>(mi.item, out t, 0);
+			TextObject t = null; FindKid<TextObject>(mi.item, ref t, 0);
 			if (t == null)
 			{
 				return;
@@ -128,7 +127,7 @@ namespace aldeTor.GameObjects
 		void AutoAddTextItems()
 		{
 			TextObject t = null;
-			while (FindKid<TextObject>(item_count, out t))
+			while (FindKid<TextObject>(item_count, ref t))
 			{
 				menu_items[item_count] = new SimpleTextMenuItem();
 				menu_items[item_count].item = t.name;

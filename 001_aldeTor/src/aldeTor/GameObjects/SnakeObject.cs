@@ -460,7 +460,7 @@ namespace aldeTor.GameObjects
 			float spritesheet_width = map.spritesheet_asset.sprite_width;
 			float spritesheet_height = map.spritesheet_asset.sprite_height;
 			
-			float part_distance = half_sprite_width;
+			float part_distance = spritesheet_asset.half_sprite_width;
 			
 			float distance_from_last = part_distance;
 			

@@ -3,14 +3,11 @@ using Sce.PlayStation.Core.Audio;
 using aldeTor;
 using aldeTor.Input;
 using aldeTor.Assets;
-using aldeTor.Managers;
 using aldeTor.Scenes;
-using aldeTor.Collisions;
 using aldeTor.Scripting;
 using aldeTor.Mathematics;
-using cs=aldeTor.Scripting.Commands;
 using aldeTor.TileMaps;
-using aldeTor.GamePlay;
+using GamePlay;
 
 namespace aldeTor.GameObjects
 {

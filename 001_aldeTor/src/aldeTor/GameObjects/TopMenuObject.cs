@@ -7,7 +7,6 @@ using Sce.PlayStation.HighLevel.JsonHelper;
 using aldeTor;
 using aldeTor.Mathematics;
 using aldeTor.Assets;
-using PeldariaFramework;
 using GamePlay;
 
 namespace aldeTor.GameObjects

@@ -106,7 +106,7 @@ namespace aldeTor.GameObjects
 			
 			proj.mat.Trans(center);
 			proj.speed = player.tosser_throw_speed;
-			proj.AddLight();
+			proj.AddLight(false);
 						
 			// Set to the center of the tile
 			proj.mat.x = ((float)map_x + 0.5f)*map.spritesheet_asset.sprite_width;

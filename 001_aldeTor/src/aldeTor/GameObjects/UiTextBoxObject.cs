@@ -61,7 +61,7 @@ namespace aldeTor.GameObjects
 			if (updates == 1)
 			{
 				VelocityObject u = null;
-				FindKid<VelocityObject>(0, out u); 
+				FindKid<VelocityObject>(0, ref u); 
 				if (u != null && start_pos != null)
 				{
 					u.trans.val.Set(start_pos);
@@ -91,7 +91,7 @@ namespace aldeTor.GameObjects
 			// x=-outer border, y=mid border(upside down)
 			if (image_obj == null && tileframe_obj != null && tileframe_obj.spritesheet_asset != null)
 			{
-				SpriteSheetAsset sprite_asset = null; Engine.assets.Find<SpriteSheetAsset>(image_spritesheet, out sprite_asset);
+				SpriteSheetAsset sprite_asset = null; Engine.assets.Find<SpriteSheetAsset>(image_spritesheet, ref sprite_asset);
 				if (sprite_asset != null)
 				{
 					CreateKid<SpriteObject>(ref image_obj);
@@ -117,7 +117,7 @@ namespace aldeTor.GameObjects
 			if (text_obj == null && image_obj != null && image_obj.spritesheet_asset != null &&
 			    tileframe_obj != null && tileframe_obj.spritesheet_asset != null)
 			{
-				FontSheetAsset sprite_asset = null; Engine.assets.Find<FontSheetAsset>(fontsheet, out sprite_asset);
+				FontSheetAsset sprite_asset = null; Engine.assets.Find<FontSheetAsset>(fontsheet, ref sprite_asset);
 				if (sprite_asset != null)
 				{
 					CreateKid<TextObject>(ref text_obj);

@@ -3,12 +3,9 @@ using Sce.PlayStation.Core.Input;
 
 using aldeTor;
 using aldeTor.Scenes;
-using aldeTor.Renderers;
-using aldeTor.Collisions;
 using aldeTor.Assets;
 using aldeTor.Mathematics;
 using mat=aldeTor.Mathematics;
-using aldeTor.Jazz;
 
 namespace aldeTor.GameObjects
 {

@@ -7,10 +7,8 @@ using aldeTor;
 using aldeTor.Helpers;
 using aldeTor.Mathematics;
 using aldeTor.Assets;
-using PeldariaFramework;
 using GamePlay;
 
-using GpErrorNames;
 
 namespace aldeTor.GameObjects
 {	
@@ -45,8 +43,8 @@ namespace aldeTor.GameObjects
 		{
 			TextObject t = null;
 			
-			FindKid<TextObject>("sfx_val", out t, 0); t.text = sfx_vol.ToString();
-			FindKid<TextObject>("music_val", out t, 0); t.text = music_vol.ToString();
+			FindKid<TextObject>("sfx_val", ref t, 0); t.text = sfx_vol.ToString();
+			FindKid<TextObject>("music_val", ref t, 0); t.text = music_vol.ToString();
 		}
 			
 		public override void Loop(uint time_delta)

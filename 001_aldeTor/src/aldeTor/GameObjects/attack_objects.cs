@@ -6,7 +6,6 @@ using Sce.PlayStation.Core.Graphics;
 using aldeTor.Helpers;
 using aldeTor.Assets;
 using aldeTor.Mathematics;
-using aldeTor.Engine;
 using aldeTor.Scenes;
 using aldeTor.GameObjects;
 using GamePlay;

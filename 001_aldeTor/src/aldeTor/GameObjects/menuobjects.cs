@@ -10,7 +10,6 @@ using aldeTor.Helpers;
 using aldeTor.Mathematics;
 using aldeTor.Scenes;
 using aldeTor.Render;
-using aldeTor.Sounds;
 
 namespace aldeTor.GameObjects
 {
@@ -33,7 +32,7 @@ namespace aldeTor.GameObjects
 
             // Starts resolution cycling at the mode that matches the current screen size, or at
             // mode 0 if none matches.
-            if (Display.GetMode((int)Engine.ScreenWidth, (int)Engine.ScreenHeight, ref display_mode_index) == false)
+            if (Display.GetMode((int)Engine.ScreenWidth, (int)Engine.ScreenHeight, out display_mode_index) == false)
             {
                 display_mode_index = 0;
             }
@@ -738,13 +737,13 @@ namespace aldeTor.GameObjects
             // Only the main menu lets the player switch tables with left and right. The arrows are
             // hidden at the first mode (Adventure) and the last (MaximaMash), and both are hidden
             // everywhere else.
-            if (Game.state == GamePlay.GameState.MainMenu)
+            if (Game.state == GamePlay.GameState.TitleScreen)
             {
                 var pr = Game.GetPlayerRecord(0);
 
                 if (FindKid<SpriteObject>("scores_left", ref sprite))
                 {
-                    if (pr.hscore_view_mode == PlayMode.Adventure)
+                    if (pr.hscore_view_mode == PlayMode.WeakSauce)
                     {
                         sprite.hide = true;
                     }
@@ -983,7 +982,7 @@ namespace aldeTor.GameObjects
             var game_input = Engine.input.game_input;
             var player_input = game_input.player_input[0];
 
-            if (Game.state == GamePlay.GameState.MainMenu)
+            if (Game.state == GamePlay.GameState.TitleScreen)
             {
                 // The view mode is clamped to 0..MaxModes-1 rather than wrapped. menu_select
                 // fires, and the table recentres, only when the mode actually changes.
@@ -1014,9 +1013,9 @@ namespace aldeTor.GameObjects
 
                     m++;
 
-                    if (m >= (int)GamePlay.PlayMode.MaxModes)
+                    if (m >= (int)GamePlay.PlayMode.Practice)
                     {
-                        m = ((int)GamePlay.PlayMode.MaxModes) - 1;
+                        m = ((int)GamePlay.PlayMode.Practice) - 1;
                     }
 
                     if (player_record.hscore_view_mode != (GamePlay.PlayMode)m)
@@ -1032,7 +1031,7 @@ namespace aldeTor.GameObjects
             // while the connected status is on screen.
             if (refresh_ready == true)
             {
-                if (Engine.input.hw_input.keyboard.keys[(int)Key.F7].pressed > 0)
+                if (Engine.input.hw_input.keyboard.keys[(int)Input.KeyCode.F7].pressed > 0)
                 {
                     GamePlay.PlayerRecord player_record = GamePlay.Game.GetPlayerRecord(0);
                     GamePlay.Game.highscore_mgr.RefeshNetworkHighscoreTable(player_record.hscore_view_mode);

@@ -27,7 +27,7 @@ namespace aldeTor.Scripting
         {
             if (this.parent_object == null)
             {
-                return eScriptReturnCode.PROCESS_INSTRUCTION;
+                return eScriptReturnCode.Wait;
             }
             if (instruction_state.loops == 0u)
             {
@@ -36,7 +36,7 @@ namespace aldeTor.Scripting
                 this.parent_object.FindKid(0, ref this.velobj);
                 if (this.velobj == null)
                 {
-                    return eScriptReturnCode.USER_OP_PROBLEM;
+                    return eScriptReturnCode.NextInstruction;
                 }
                 this.map = null;
                 this.player = null;
@@ -44,11 +44,11 @@ namespace aldeTor.Scripting
                 Scene.FindSceneActor("map", ref this.map);
                 if (this.map == null)
                 {
-                    return eScriptReturnCode.PROCESS_INSTRUCTION;
+                    return eScriptReturnCode.Wait;
                 }
                 if (this.player == null)
                 {
-                    return eScriptReturnCode.PROCESS_INSTRUCTION;
+                    return eScriptReturnCode.Wait;
                 }
                 if (args.GetLength(0) > 0)
                 {
@@ -65,7 +65,7 @@ namespace aldeTor.Scripting
             Scene.FindSceneActor("map", ref this.map);
             if (this.map == null)
             {
-                return eScriptReturnCode.PROCESS_INSTRUCTION;
+                return eScriptReturnCode.Wait;
             }
             // Floored positions keep the camera on whole units so tiles don't shimmer.
             float num = (float)Math.Floor((double)this.player.center.x);
@@ -131,7 +131,7 @@ namespace aldeTor.Scripting
                 this.camera.top *= 0.99f;
                 this.camera.bottom *= 0.99f;
             }
-            return eScriptReturnCode.PROCESS_INSTRUCTION;
+            return eScriptReturnCode.Wait;
         }
     }
 }

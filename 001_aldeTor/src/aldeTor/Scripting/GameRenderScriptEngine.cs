@@ -3,7 +3,6 @@ using Sce.PlayStation.Core;
 using Sce.PlayStation.Core.Input;
 using Sce.PlayStation.Core.Graphics;
 using PSM_Texture = Sce.PlayStation.Core.Graphics.Texture2D;
-using PSM_Vec = Sce.PlayStation.Core.Vector2;
 using MTX_Vec2 = aldeTor.Mathematics.Vec2;
 
 namespace aldeTor.Scripting
@@ -39,13 +38,13 @@ namespace aldeTor.Scripting
                 Engine.render.SetRenderTarget("diffuse", diff);
                 // Depth test with writes on so overlapping sprites sort correctly in the diffuse
                 // pass.
-                Engine.render.SetDepthMode(aldeTor.Render.DepthTestMode.lequal, true);
+                Engine.render.SetDepthMode(aldeTor.Render.DepthTestMode.GreaterThan, true);
                 Engine.render.ClearColorBuffer(0.0f, 0.0f, 0.0f, 0.0f);
                 Engine.render.SetShader("model0");
-                Engine.render.SetBlendMode(aldeTor.Render.BlendMode.none);
+                Engine.render.SetBlendMode(aldeTor.Render.BlendMode.None);
                 // Dropping near-transparent texels keeps them from writing depth and hiding
                 // sprites behind them.
-                Engine.render.SetAlphaTestMode(aldeTor.Render.AlphaTestMode.greater, 0.01f);
+                Engine.render.SetAlphaTestMode(aldeTor.Render.AlphaTestMode.GreaterThan, 0.01f);
                 Engine.render.SetRenderLayer("main");
                 Engine.render.DrawRenderList("main");
 
@@ -54,9 +53,9 @@ namespace aldeTor.Scripting
                 // first and then alpha-blend-adding the lights together so
                 // the blendmode is always "blend".
                 //
-                Engine.render.SetAlphaTestMode(aldeTor.Render.AlphaTestMode.always, 0.0f);
+                Engine.render.SetAlphaTestMode(aldeTor.Render.AlphaTestMode.Off, 0.0f);
                 // Lights are screen-space quads, so depth neither tests nor writes here.
-                Engine.render.SetDepthMode(aldeTor.Render.DepthTestMode.always, false);
+                Engine.render.SetDepthMode(aldeTor.Render.DepthTestMode.None, false);
                 Engine.render.SetRenderTarget("lightbuffer", (string[])null);
                 Engine.render.ClearColorBuffer(0.0f, 0.0f, 0.0f, 0.0f);
                 Engine.render.DrawLightGroup("default");
@@ -67,7 +66,7 @@ namespace aldeTor.Scripting
                 // the correct framebuffer color output.
                 //
                 Engine.render.SetRenderTarget("final", final);
-                Engine.render.SetBlendMode(aldeTor.Render.BlendMode.none);
+                Engine.render.SetBlendMode(aldeTor.Render.BlendMode.None);
                 Engine.render.SetShader("post0");
                 // Arguments come in pairs, as in the final pass below: diffuse and lightbuffer are
                 // combined by post0 into final.
@@ -76,12 +75,12 @@ namespace aldeTor.Scripting
                 //
                 // 2D UI rendering.
                 //
-                Engine.render.SetAlphaTestMode(aldeTor.Render.AlphaTestMode.greater, 0.01f);
+                Engine.render.SetAlphaTestMode(aldeTor.Render.AlphaTestMode.GreaterThan, 0.01f);
                 Engine.render.SetShader("model0");
                 // The UI goes into final after lighting so the interface is never lit or darkened.
                 Engine.render.SetRenderLayer("ui");
                 Engine.render.DrawRenderList("main");
-                Engine.render.SetAlphaTestMode(aldeTor.Render.AlphaTestMode.always, 0.0f);
+                Engine.render.SetAlphaTestMode(aldeTor.Render.AlphaTestMode.Off, 0.0f);
 
                 //
                 // post pass: combine the 3D result with the 2D results (final)
@@ -109,7 +108,7 @@ namespace aldeTor.Scripting
                 Engine.input.hw_input.quit.Press();
             }
 
-            return eScriptReturnCode.completed_returning;
+            return eScriptReturnCode.Wait;
         }
     }
 }

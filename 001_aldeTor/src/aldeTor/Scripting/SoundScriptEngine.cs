@@ -14,7 +14,7 @@ namespace aldeTor.Scripting
             // before parsing.
             if (args.GetLength(0) < 3)
             {
-                return eScriptReturnCode.USER_OP_PROBLEM;
+                return eScriptReturnCode.NextInstruction;
             }
             // Enum.Parse throws on an unknown channel name.
             GamePlay.GameSoundChannels gameSoundChannels = (GamePlay.GameSoundChannels)Enum.Parse(typeof(GamePlay.GameSoundChannels), args[0]);
@@ -30,7 +30,7 @@ namespace aldeTor.Scripting
                 volume = GamePlay.Game.save_data.music_volume;
             }
             Engine.sound.SoundPlay((uint)gameSoundChannels, args[1], 0, volume, 0f, Convert.ToBoolean(args[2]));
-            return eScriptReturnCode.USER_OP_PROBLEM;
+            return eScriptReturnCode.NextInstruction;
         }
     }
 }

@@ -2,12 +2,10 @@ using System;
 
 using aldeTor.Scripting;
 using aldeTor.GameObjects;
-using aldeTor.Renderables;
 using aldeTor;
 using aldeTor.Helpers;
 
 using Input = Sce.PlayStation.Core.Input;
-using Console = Sce.PlayStation.Core.ConsoleEmu;
 
 using GamePlay;
 
@@ -33,10 +31,10 @@ namespace aldeTor.Scripting
             TextObject obj_ptr = null;
 
             if (args.GetLength(0) < 1)
-                return eScriptReturnCode.complete;
+                return eScriptReturnCode.NextInstruction;
 
             if (this.parent_object == null || (!(this.parent_object is TextObject)))
-                return eScriptReturnCode.complete;
+                return eScriptReturnCode.NextInstruction;
 
             obj_ptr = (TextObject)this.parent_object;
 
@@ -151,7 +149,7 @@ namespace aldeTor.Scripting
                 obj_ptr.text = "RESCUE BONUS: $" + this_player.rescue_relish_rescue_bonus.ToString();
             }
 
-            return eScriptReturnCode.complete;
+            return eScriptReturnCode.NextInstruction;
         }
 
         /// <summary>
@@ -168,7 +166,7 @@ namespace aldeTor.Scripting
 
             Engine.sound.SoundPlay(2u, "pickup_treasure", (int)0, Game.save_data.sfx_volume, 0, false);
 
-            return eScriptReturnCode.complete;
+            return eScriptReturnCode.NextInstruction;
         }
 
 
@@ -183,18 +181,18 @@ namespace aldeTor.Scripting
             TextObject obj_ptr = null;
 
             if (args.GetLength(0) < 1)
-                return eScriptReturnCode.complete;
+                return eScriptReturnCode.NextInstruction;
 
             if (this.parent_object == null || (!(this.parent_object is TextObject)))
-                return eScriptReturnCode.complete;
+                return eScriptReturnCode.NextInstruction;
 
             obj_ptr = (TextObject)this.parent_object;
 
             if (!(Engine.input.hw_input.joysticks[0].buttons[4].held > 0 ||
-                Engine.input.hw_input.keyboard.keys[(uint)Input.InputKeyboard.Key.Right].held > 0 ))
+                Engine.input.hw_input.keyboard.keys[(uint)Input.KeyCode.Right].held > 0 ))
             {
                 obj_ptr.text = "";
-                return eScriptReturnCode.complete;
+                return eScriptReturnCode.NextInstruction;
             }
 
             if(args[0].Equals("loop_delta"))
@@ -210,7 +208,7 @@ namespace aldeTor.Scripting
                 obj_ptr.text = (elapsed_time / Constants.ticks_per_update).ToString();
             }
 
-            return eScriptReturnCode.complete;
+            return eScriptReturnCode.NextInstruction;
         }
     }
 }

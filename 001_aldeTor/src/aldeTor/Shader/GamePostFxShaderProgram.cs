@@ -1,12 +1,10 @@
 using Sce.PlayStation.Core;
 using Sce.PlayStation.Core.Graphics;
-using PSM_Vec = Sce.PlayStation.Core.Vector2;
 using PSM_ShaderProgram = Sce.PlayStation.Core.Graphics.ShaderProgram;
 using aldeTor;
 using aldeTor.Render;
 using aldeTor.Mathematics;
 using aldeTor.Helpers;
-using ndmf=Sce.PlayStation.Core.Imaging.NativeDecodedImageFormat;
 
 namespace aldeTor.Shader
 {
