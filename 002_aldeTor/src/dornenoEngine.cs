@@ -389,6 +389,9 @@ namespace aldeTor
       collision.Loop(loop_delta);
       timers.col.Stop();
 
+      // ages the triggers and drops the events marked dead this frame
+      triggers.Loop(loop_delta);
+
 
       // copy render commands to cpu frame
       timers.render_queue.Start();

@@ -10,8 +10,9 @@ namespace aldeTor.Assets
 {
     /// <summary>
     /// Assets by name. A bank folder under the data root holds one folder per asset class, named
-    /// after the class (e.g. TextureAsset/loading.txt), whose key = value files give each asset's
-    /// fields and whose file names give the asset names; scenes/ holds one folder per scene,
+    /// after the class (e.g. TextureAsset/loading.txt), whose key = value .txt files give each
+    /// asset's fields and whose file names give the asset names, beside the files they name (e.g.
+    /// loading.png); scenes/ holds one folder per scene,
     /// scripts/ the scripts, sounds/ the sound bank. Assets of different classes may share a name.
     /// </summary>
     public class AssetBank : Asset
@@ -125,7 +126,7 @@ namespace aldeTor.Assets
                     Engine.ConsoleWriteLine("Unknown asset class: " + dir);
                     continue;
                 }
-                foreach (string filename in Directory.GetFiles(dir))
+                foreach (string filename in Directory.GetFiles(dir, "*.txt"))
                 {
                     Asset asset = (Asset)Activator.CreateInstance(asset_type);
                     FileHelpers.LoadKeyValuePairs(filename, "=", asset);

@@ -84,6 +84,9 @@ namespace aldeTor.GameObjects
                 ScriptEngineType = typeof(Scripting.GameScriptEngine);
             }
             script_engine = (Scripting.GameScriptEngine)Activator.CreateInstance(ScriptEngineType);
+            // linked now as well, for trigger events that fire before the first loop
+            script_engine.script_object = this;
+            GameObject.FindObject<GameObject>(parent_id, ref script_engine.parent_object);
 
             name = script.name;
             ClearTriggerEvents();
