@@ -228,6 +228,17 @@ namespace tests
 			return ox > 0 ? "Right" : ox < 0 ? "Left" : oy > 0 ? "Up" : "Down";
 		}
 
+		/// <summary>Back on the title, as a quit from the pause menu leaves the game.</summary>
+		public static void ToTitle()
+		{
+			Do(() =>
+			{
+				if (Game.state != GameState.TitleScreen)
+					Game.StartTitle();
+				for (int i = 0; i < 10; i++) Frame();
+			});
+		}
+
 		public static bool Trigger(string name)
 		{
 			bool on = false;

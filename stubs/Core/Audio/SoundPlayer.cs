@@ -1,5 +1,6 @@
 // Stand-in for the PSM runtime: replaces the device's sound player. It keeps volume, pan, loop
-// and status; Play and Stop change the status. Nothing is heard, and a sound plays until stopped.
+// and status; Play and Stop change the status, and a sound that does not loop stops once its
+// length has passed. Nothing is heard.
 
 using System;
 
@@ -18,10 +19,24 @@ namespace Sce.PlayStation.Core.Audio
         public float Volume { get; set; } = 1.0f;
         public float Pan { get; set; }
         public bool Loop { get; set; }
-        public SoundStatus Status { get; private set; } = SoundStatus.Stopped;
+        private SoundStatus status = SoundStatus.Stopped;
+        private readonly TimeSpan duration;
+        private readonly System.Diagnostics.Stopwatch playing = new System.Diagnostics.Stopwatch();
 
-        internal SoundPlayer()
+        public SoundStatus Status
         {
+            get
+            {
+                if (status == SoundStatus.Playing && !Loop && playing.Elapsed >= duration)
+                    status = SoundStatus.Stopped;
+                return status;
+            }
+            private set { status = value; }
+        }
+
+        internal SoundPlayer(TimeSpan duration)
+        {
+            this.duration = duration;
         }
 
         public void Play()
@@ -29,6 +44,7 @@ namespace Sce.PlayStation.Core.Audio
             if (disposed)
                 throw new ObjectDisposedException(nameof(SoundPlayer));
             Status = SoundStatus.Playing;
+            playing.Restart();
         }
 
         public void Stop()
