@@ -19,11 +19,15 @@ namespace tests
 	public static class GameHarness
 	{
 		public static readonly string Repo = FindRepo();
-		public static readonly string Documents = Path.Combine(Path.GetTempPath(), "harness_documents_" + Environment.ProcessId);
+		// where /Documents leads: a folder of this run's, unless the caller has mapped /Application
+		// and /Documents itself (HARNESS_MAPPED=1, e.g. in a mount namespace of its own)
+		public static readonly bool mapped = Environment.GetEnvironmentVariable("HARNESS_MAPPED") == "1";
+		public static readonly string Documents = mapped ? "/Documents" : Path.Combine(Path.GetTempPath(), "harness_documents_" + Environment.ProcessId);
 		public static bool quit;
 
 		static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
 		static bool started;
+		static Thread game_thread;
 
 		static string FindRepo()
 		{
@@ -49,14 +53,19 @@ namespace tests
 		/// <summary>Runs action on the game's thread and waits for it.</summary>
 		public static void Do(Action action)
 		{
+			if (Thread.CurrentThread == game_thread)
+			{
+				action();
+				return;
+			}
 			lock (work)
 			{
 				if (!started)
 				{
 					started = true;
-					Thread thread = new Thread(() => { foreach (Action a in work.GetConsumingEnumerable()) a(); });
-					thread.IsBackground = true;
-					thread.Start();
+					game_thread = new Thread(() => { foreach (Action a in work.GetConsumingEnumerable()) a(); });
+					game_thread.IsBackground = true;
+					game_thread.Start();
 					Run(StartUp);
 				}
 			}
@@ -77,9 +86,12 @@ namespace tests
 		static void StartUp()
 		{
 			Console.SetIn(pad);
-			Directory.CreateDirectory(Documents);
-			MapRoot("Application", Path.Combine(Repo, "001_aldeTor", "Application"));
-			MapRoot("Documents", Documents);
+			if (!mapped)
+			{
+				Directory.CreateDirectory(Documents);
+				MapRoot("Application", Path.Combine(Repo, "001_aldeTor", "Application"));
+				MapRoot("Documents", Documents);
+			}
 
 			Engine.debug = false;
 			Game.video_settings.Load();
@@ -147,7 +159,8 @@ namespace tests
 		{
 			int reads = pad.reads;
 			pad.lines.Add(step);
-			SpinWait.SpinUntil(() => pad.reads > reads, 1000);
+			if (!SpinWait.SpinUntil(() => pad.reads > reads, 5000))
+				throw new TimeoutException("the pad did not take " + step);
 		}
 
 		/// <summary>
@@ -169,16 +182,33 @@ namespace tests
 			for (int frame = 0; frame < max_frames && !quit; frame++)
 			{
 				string dir = null;
-				Do(() => dir = NextStep(tx, ty));
+				bool walking = true;
+				Do(() =>
+				{
+					walking = Game.state == GameState.PlayingGame && Game.GetPlayerRecord(0).state != PlayerState.Dying;
+					if (walking)
+						dir = NextStep(tx, ty);
+				});
+				if (!walking)
+					break;
 				if (dir == "")
 					return true;
 				if (dir == null)
+				{
+					last_walk = "no way";
 					return false;
+				}
 				PadLine(dir + " 1");
 				Do(Frame);
 			}
+			Do(() =>
+			{
+				PlayerRecord prec = Game.GetPlayerRecord(0);
+				last_walk = "stuck: " + prec.state + " at " + prec.player_map_pos.x + "," + prec.player_map_pos.y + " lives " + prec.lives + " game " + Game.state;
+			});
 			return false;
 		}
+		public static string last_walk;
 
 		// the way to hold the pad this frame: "" when there, null when there is no way
 		static string NextStep(int tx, int ty)
@@ -228,14 +258,50 @@ namespace tests
 			return ox > 0 ? "Right" : ox < 0 ? "Left" : oy > 0 ? "Up" : "Down";
 		}
 
-		/// <summary>Back on the title, as a quit from the pause menu leaves the game.</summary>
+		/// <summary>Back on the title: from a game by the pause menu's quit, as a player would.</summary>
 		public static void ToTitle()
 		{
+			if (Game.state == GameState.PlayingGame && !Trigger("paused"))
+			{
+				Press("Start");
+				Press("Down");
+				Press("Cross");
+				Until(() => Game.state == GameState.TitleScreen, 120);
+			}
 			Do(() =>
 			{
 				if (Game.state != GameState.TitleScreen)
 					Game.StartTitle();
 				for (int i = 0; i < 10; i++) Frame();
+			});
+		}
+
+		/// <summary>A new game of the mode whose trigger is given, from the title.</summary>
+		public static void StartGame(string mode_trigger)
+		{
+			ToTitle();
+			Do(() =>
+			{
+				Engine.triggers.SetTrigger(mode_trigger);
+				Engine.triggers.SetTrigger("title_done");
+				for (int i = 0; i < 10; i++) Frame();
+			});
+			Assert.Equal(GameState.PlayingGame, Game.state);
+		}
+
+		/// <summary>
+		/// Takes the level's monsters away, for tests of what a level holds besides them.
+		/// </summary>
+		public static void ClearMonsters()
+		{
+			Do(() =>
+			{
+				Frame();
+				aldeTor.GameObjects.SceneObject dungeon = null;
+				Engine.objects.FindKid("dungeon", ref dungeon);
+				aldeTor.GameObjects.MonsterObject monster = null;
+				while (dungeon.FindKid(0, ref monster))
+					monster.Kill();
 			});
 		}
 

@@ -56,7 +56,8 @@ namespace tests
 				Assert.True(program.WaitForExit(120000));
 				Assert.Equal(0, program.ExitCode);
 			}
-			GameHarness.MapRoot("Documents", GameHarness.Documents);
+			if (!GameHarness.mapped)
+				GameHarness.MapRoot("Documents", GameHarness.Documents);
 			Assert.Contains("Game.Start() complete", log);
 			Assert.Contains("Game.Final() Complete", log);
 			Assert.DoesNotContain("Exception", log);

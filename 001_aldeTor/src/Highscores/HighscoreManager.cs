@@ -519,7 +519,7 @@ namespace Highscores
             HighscoreManager.highscores[PlayMode.WeakSauce] = new HighscoreTable(10, "WEAK SAUCE\nHIGH SCORES");
             HighscoreManager.highscores[PlayMode.SoulSuccor] = new HighscoreTable(10, "SOUL SUCCOR\nHIGH SCORES");
             HighscoreManager.highscores[PlayMode.MaximaMash] = new HighscoreTable(10, "MAXIMA MASH\nHIGH SCORES");
-            HighscoreManager.highscores[PlayMode.RescueRelish] = new HighscoreTable(10, "RESCURE RELISH\nHIGH SCORES");
+            HighscoreManager.highscores[PlayMode.RescueRelish] = new HighscoreTable(10, "RESCUE RELISH\nHIGH SCORES");
 
             HighscoreManager.network_highscores = new Dictionary<PlayMode, HighscoreTable>();
 

@@ -1,5 +1,6 @@
 using System;
 using aldeTor.GameObjects;
+using aldeTor.Scenes;
 
 namespace aldeTor.Scripting
 {
@@ -42,6 +43,21 @@ namespace aldeTor.Scripting
 			if (Engine.triggers.CheckTrigger(args[0].ToLower()))
 				return eScriptReturnCode.NextInstruction;
 			return eScriptReturnCode.Wait;
+		}
+
+		//------------------------------
+		// attach <actor>: the object the script belongs to follows the scene actor of that name,
+		// waiting until there is one
+		//------------------------------
+		public eScriptReturnCode attach(ScriptInstructionState instruction_state , ref uint elapsed_time, string[] args)
+		{
+			GameObject target = null;
+			if (parent_object == null || !Scene.FindSceneActor(args[0], ref target))
+				return eScriptReturnCode.Wait;
+			AttachmentObject attachment = null;
+			parent_object.CreateKid(ref attachment);
+			attachment.target_id = target.id;
+			return eScriptReturnCode.NextInstruction;
 		}
 
 		//------------------------------

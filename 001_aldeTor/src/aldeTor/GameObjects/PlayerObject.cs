@@ -730,6 +730,8 @@ namespace aldeTor.GameObjects
 			kobj = (SpriteObject)obj;
 			kobj.mat.Trans (center);
 			kobj.mat.z = 10;
+			if (kobj is GameSpriteObject)
+				((GameSpriteObject)kobj).AddLight(true);
 			prec.current_powerup = PowerUpType.None;
 			Engine.sound.SoundPlay (1, "torch_light", 0, GamePlay.Game.save_data.sfx_volume);
 		}

@@ -304,7 +304,7 @@ namespace aldeTor.GameObjects
 				// Both sides means the middle column, right only means column 1, and left only
 				// means the column two in from the right edge. mat.x is forced here every frame,
 				// so the boss never drifts sideways.
-				mat.x = ((float)map.tilemap_asset.map.width/2f + 0.5f) * map.spritesheet_asset.sprite_width;
+				mat.x = ((float)(map.tilemap_asset.map.width/2) + 0.5f) * map.spritesheet_asset.sprite_width;
 			}
 			else if (throw_right)
 			{
