@@ -120,11 +120,6 @@ namespace Sce.PlayStation.Core.Graphics
             enabled.Remove(mode);
         }
 
-        public bool IsEnabled(EnableMode mode)
-        {
-            return enabled.Contains(mode);
-        }
-
         public void SetBlendFunc(BlendFuncMode mode, BlendFuncFactor src, BlendFuncFactor dst)
         {
             SetBlendFuncRgb(mode, src, dst);

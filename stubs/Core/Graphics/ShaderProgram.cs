@@ -27,12 +27,5 @@ namespace Sce.PlayStation.Core.Graphics
         {
             uniforms[index] = (float[])value.Clone();
         }
-
-        /// <summary>The values last set at index, or null.</summary>
-        public float[] GetUniformValue(int index)
-        {
-            float[] value;
-            return uniforms.TryGetValue(index, out value) ? value : null;
-        }
     }
 }
