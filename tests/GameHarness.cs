@@ -82,7 +82,7 @@ namespace tests
 				throw new Exception("on the game thread", error);
 		}
 
-		// AppMain.GameMain up to its loop, with the renderer on this thread
+		// the program's start-up, AppMain.StartUp, with the renderer on this thread
 		static void StartUp()
 		{
 			Console.SetIn(pad);
@@ -93,24 +93,12 @@ namespace tests
 				MapRoot("Documents", Documents);
 			}
 
-			Engine.debug = false;
-			Game.video_settings.Load();
-			Engine.Setup_SetGameName("test");
-			Engine.Setup_SetFullscreen(Game.video_settings.fullscreen);
-			Engine.Setup_SetScreenSize(Game.video_settings.screen_width, Game.video_settings.screen_height);
-			Engine.render.Setup_SetRenderPipeline("deferred2d_sans_normals");
-			Engine.render.Setup_SetDfltTextureFilterMode(dornenoTextureFilterMode.Nearest);
-			Engine.Setup();
-			Game.LoadConf();
-			Game.HighScoreInit();
-			Engine.SetLoadingProgressCB(null);
-			Assert.True(Engine.Initialize() >= 0);
-			Assert.True(Engine.assets.LoadAssetBank("loading"));
-			Engine.SetLoadingProgressCB(Engine.render.BaseLoadingProgressCB);
-			Engine.render.SetBaseLoadingProgressCBTextureAsset("loading");
-			Assert.True(Engine.assets.LoadAssetBank("perm"));
-			Game.Initialize();
-			Game.Start();
+			Assert.True(instantdungeon.AppMain.StartUp());
+			// both banks loaded
+			TextureAsset loading = null;
+			SceneAsset title = null;
+			Assert.True(Engine.assets.Find("loading", ref loading));
+			Assert.True(Engine.assets.Find("title", ref title));
 		}
 
 		/// <summary>One pass of the main loop of AppMain.GameMain.</summary>

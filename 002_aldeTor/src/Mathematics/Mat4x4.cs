@@ -127,14 +127,14 @@ namespace aldeTor.Mathematics
 		// dst = this * b; dst may be this or b
 		public void Mult(Mat4x4 b, Mat4x4 dst)
 		{
-			float[] r = new float[16];
+			Span<float> r = stackalloc float[16];
 			for (int c = 0; c < 4; c++)
 				for (int row = 0; row < 4; row++)
 					r[row + c*4] = this.matrix[row] * b.matrix[c*4]
 								 + this.matrix[row + 4] * b.matrix[c*4 + 1]
 								 + this.matrix[row + 8] * b.matrix[c*4 + 2]
 								 + this.matrix[row + 12] * b.matrix[c*4 + 3];
-			System.Array.Copy(r, dst.matrix, 16);
+			r.CopyTo(dst.matrix);
 		}
 
 		// dst = this * (v, 1): the point v transformed
