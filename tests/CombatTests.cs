@@ -393,8 +393,13 @@ namespace tests
 			GameHarness.Do(() =>
 			{
 				Prec.lives = 3;
-				Put(Player, danger.center.x, danger.center.y);
-				GameHarness.Frame();
+				// the hazard moves and the player keeps to its lane, so it is put onto the
+				// hazard again until the touch is seen, for a few frames at most
+				for (int i = 0; i < 10 && Prec.lives == 3 && !danger.dead; i++)
+				{
+					Put(Player, danger.center.x, danger.center.y);
+					GameHarness.Frame();
+				}
 				Assert.Equal(2, Prec.lives);
 			});
 		}
