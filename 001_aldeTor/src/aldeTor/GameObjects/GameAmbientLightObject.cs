@@ -162,6 +162,10 @@ namespace aldeTor.GameObjects
 
                     ambient.bake();
                 }
+                else if( prec.mmash_lvl_info.xmas_lights || prec.mmash_lvl_info.halloween_lights || prec.mmash_lvl_info.america_lights )
+                {
+                    MMash_ColorCycleLoop(time_delta, prec);
+                }
             }
         }
 
