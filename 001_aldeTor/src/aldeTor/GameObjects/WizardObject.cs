@@ -161,6 +161,8 @@ namespace aldeTor.GameObjects
 				teleport_to_bottom_row = true;				
 			}
 			
+			int low_y = (!teleport_to_bottom_row && starty == 1) ? 5 : starty;
+			
 			do {
 				map_x = Engine.random.RandSmall(0,2) * 4 + startx;
 				map_y = Engine.random.RandSmall(0,2) * 4 + starty;
@@ -175,7 +177,7 @@ namespace aldeTor.GameObjects
 				map_x = System.Math.Min(map_x, map.tilemap_asset.map.width - 2);
 				map_y = System.Math.Min(map_y, map.tilemap_asset.map.height - 2);
 			}
-			while (map_x == last_map_pos.x && map_y == last_map_pos.y);
+			while (map_x == last_map_pos.x && map_y == last_map_pos.y && (startx < width - 2 || low_y < height - 2));
 				
 			// Set to the center of the tile
 			mat.x = (float)map_x*map.spritesheet_asset.sprite_width+map.spritesheet_asset.half_sprite_width;
