@@ -110,7 +110,7 @@ namespace aldeTor.Collision {
 			this.sort_callbacks			= true;
 		}
 
-		// Tests box against box, and box collection against box.
+		// Tests box against box, and box collection against box in either order.
 		private bool CollisionTestObjs(CollisionObject colobj_a, CollisionObject colobj_b) {
 			// Boxes with different test2d settings never collide with each other.
 			if (colobj_a is CollisionBoxObject && colobj_b is CollisionBoxObject) {
@@ -152,6 +152,8 @@ namespace aldeTor.Collision {
 				}
 
 				return test;
+			} else if (colobj_a is CollisionBoxObject && colobj_b is CollisionBoxCollectionObject) {
+				return this.CollisionTestObjs(colobj_b, colobj_a);
 			}
 
 			return false;
@@ -198,6 +200,11 @@ namespace aldeTor.Collision {
 							CollisionData	collision_data		= new CollisionData(game_object_a, collision_object_a, game_object_b, collision_object_b);
 
 							callback.callback(collision_data);
+
+							// If we destroyed the object exit the loop
+							if (collision_object_a.dead || !collision_object_a.active) {
+								j = collision_group_a.object_ids.Count;
+							}
 						}
 					}
 				}
@@ -267,7 +274,7 @@ namespace aldeTor.Collision {
 			// Count is taken once, so callbacks added by a handler during this pass wait for the
 			// next Loop.
 			int callback_count	= this.callbacks.Count;
-			for (int i = 0; i < callback_count; i++) {
+			for (int i = 0; i < callback_count && i < this.callbacks.Count; i++) {
 				CollisionCallback callback	= this.callbacks[i];
 				if (callback.inter_group) {
 					this.CollisionTestGroup(callback.group_a, callback);
