@@ -346,12 +346,15 @@ namespace aldeTor.GameObjects
 			}
 			
 			//#check through entire tree
-			max_depth -= 1;
 			// Subtrees of dead kids are still searched at this level; only the dead node itself is
 			// skipped by name.
-			if(max_depth < 0)
+			if(max_depth >= 0)
 			{
-				return false;
+				max_depth -= 1;
+				if(max_depth < 0)
+				{
+					return false;
+				}
 			}
 			for(int cur_kid = 0; cur_kid < this.kids.Count; cur_kid++)
 			{
