@@ -100,6 +100,10 @@ namespace aldeTor.GameObjects
             if (tilemap_asset == null)
             {
                 Engine.assets.Find<Assets.TileMapAsset>(tilemap, ref tilemap_asset);
+                if (tilemap_asset != null && spritesheet_asset != null)
+                {
+                    BuildBaseBoundingBox();
+                }
             }
             if (tileproperties_sheet_asset == null &&
                 !String.IsNullOrEmpty(tileproperties_sheet))
@@ -264,14 +268,14 @@ namespace aldeTor.GameObjects
 
             ret = true;
 
-            // Right and top edges are inclusive, so a point exactly on the far edge gives an index
-            // equal to the map width or height.
+            // Right and top edges are exclusive, so a point exactly on the far edge is clamped to
+            // the last tile and returns false.
             if (point.x < left)
             {
                 x = 0;
                 ret = false;
             }
-            else if (point.x > right)
+            else if (point.x >= right)
             {
                 x = tilemap_asset.map.width - 1;
                 ret = false;
@@ -286,7 +290,7 @@ namespace aldeTor.GameObjects
                 y = 0;
                 ret = false;
             }
-            else if (point.y > top)
+            else if (point.y >= top)
             {
                 y = tilemap_asset.map.height - 1;
                 ret = false;
