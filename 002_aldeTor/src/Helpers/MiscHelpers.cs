@@ -150,8 +150,8 @@ namespace aldeTor.Helpers
 			
 				if (newval < min)
 				{
-					// Wraps from the top, e.g. min 0, max 3, value -1 gives 3 - 1 % 4 = 2.
-					newval = max - ((min - newval) % (range + 1));
+					// Wraps from the top, e.g. min 0, max 3, value -1 gives 3 - 0 % 4 = 3.
+					newval = max - ((min - newval - 1) % (range + 1));
 				}
 			}
 			return newval;
