@@ -96,7 +96,7 @@ namespace aldeTor.Helpers
 			}
 
 			object tmp;
-			FieldInfo[] fields = type.GetFields();
+			FieldInfo[] fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance);
 			foreach (var field in fields)
 			{
 				if (field.IsPublic)
@@ -108,7 +108,7 @@ namespace aldeTor.Helpers
 					{
 						Type elem_type = field_type.GetElementType();
 						Array array = (System.Array)tmp;
-						int length = array.GetLength(0);
+						int length = (array == null) ? 0 : array.GetLength(0);
 						for (int i = 0; i < length; i++)
 						{
 							object item = array.GetValue(i);
