@@ -166,6 +166,27 @@ namespace aldeTor.Helpers
 				MethodInfo set_methodi = propi.GetSetMethod();
 				MethodInfo get_methodi = propi.GetGetMethod();
 
+				// indexing into a property value is not supported
+				if (array_ndx_split.GetLength(0) > 1)
+				{
+					return false;
+				}
+
+				// more names follow, so continue inside the property value
+				if (!string.IsNullOrEmpty(sfield_rest))
+				{
+					if (get_methodi == null)
+					{
+						return false;
+					}
+					object prop_obj = get_methodi.Invoke(obj, null);
+					if (prop_obj == null)
+					{
+						return false;
+					}
+					return this.SetField(prop_obj, sfield_rest);
+				}
+
 				// save prop info
 				this.type = ObjFieldType.Property;
 				this.pi = propi;
@@ -261,7 +282,7 @@ namespace aldeTor.Helpers
 						this.type = ObjFieldType.DictElement;
 						this.dict = dictobj;
 						this.ft = dict_types[1];
-						this.add_method = oftypei.GetMethod("Add");
+						this.add_method = oftypei.GetMethod("set_Item");
 						this.add_args = new object[2];
 						this.add_args[0] = key[0];
 						this.tryget_method = oftypei.GetMethod("TryGetValue");
