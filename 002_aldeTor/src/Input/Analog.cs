@@ -43,9 +43,9 @@ namespace aldeTor.Input {
 		public void IncDeadZone(float delta) {
 			this.deadzone += delta;
 
-			// Clamped to at least 0 and at most input_center - 0.01 before the edges are
-			// recomputed.
-			this.deadzone	= Math.Min(this.input_center - 0.01f, this.deadzone);
+			// Clamped to at least 0 and at most the smaller half of the input range - 0.01 before
+			// the edges are recomputed.
+			this.deadzone	= Math.Min(Math.Min(this.input_center - this.input_min, this.input_max - this.input_center) - 0.01f, this.deadzone);
 			this.deadzone	= Math.Max(0, this.deadzone);
 
 			this.update_input_starts();
