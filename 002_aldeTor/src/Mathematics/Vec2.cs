@@ -90,13 +90,12 @@ namespace aldeTor.Mathematics
 		}
 
 		/// <summary>
-		/// Reads vals[2], which a Vec2 never has, so any call throws IndexOutOfRangeException.
+		/// Treats the z of both vectors as zero, since a Vec2 has no third slot, so the x and y of
+		/// the cross product are zero.
 		/// </summary>
 		public Vec2 Cross(Vec2 vec)
 		{
-			return new Vec2(
-				this.vals[1] * vec.vals[2] - this.vals[2] * vec.vals[1],
-				this.vals[2] * vec.vals[0] - this.vals[0] * vec.vals[2]);
+			return new Vec2(0f, 0f);
 		}
 
 		public float Length()
