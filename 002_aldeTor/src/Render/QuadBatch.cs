@@ -260,6 +260,8 @@ namespace aldeTor.Render
 			// sheet, fsheet stays null.
 			if (sprite_sheet is FontSheetAsset)
 				fsheet = (FontSheetAsset)sprite_sheet;
+			if (fsheet == null)
+				return false;
 			
 			Engine.render.counters.texts++;
 			
