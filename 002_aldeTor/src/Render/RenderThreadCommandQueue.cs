@@ -23,6 +23,7 @@ namespace aldeTor.Render
         int next_command ;						// Next available command
 		int last_command_processed ;			// Last process command
         uint next_id; 							// command id we are using
+        readonly object command_lock = new object() ;	// guards slot claiming and ids
     
 		public RenderThreadCommandQueue() 
 		{
@@ -49,7 +50,17 @@ namespace aldeTor.Render
 
 		    // A Submitted slot is still waiting for the render thread. With wait set, this spins
 		    // until that thread clears it.
-		    while(commands[next_command].state == RenderThreadCommandState.Submitted) {
+		    while(true) {
+		        lock (command_lock) {
+		            if (commands[next_command].state != RenderThreadCommandState.Submitted) {
+		                // found command - claim the slot before releasing the lock
+		                command = commands[next_command] ;
+		                command.id = GetNextID() ;
+		                id = command.id ;
+		                next_command = (next_command + 1) % commands_count ;
+		                return true ;
+		            }
+		        }
 		        if (wait) {
 		            Thread.Sleep(1) ;
 		        }
@@ -57,13 +68,6 @@ namespace aldeTor.Render
 		            return false ;
 		        }
 		    }
-		    
-		    // found command
-		    command = commands[next_command] ;
-		    command.id = GetNextID() ;
-		    id = command.id ;
-		    
-		    return true ;
 		}
 
 		/// <summary>
@@ -74,7 +78,6 @@ namespace aldeTor.Render
 		{
 			// if this was queue on render thread then. We must have gone to a blocking queue because we ran
 			// out of space, so take the time to process the commands now
-		    next_command = (next_command + 1) % commands_count ;
 		    if (Thread.CurrentThread.ManagedThreadId == Engine.render.render_thread_id) {
 		    	ProcessCommands(Engine.render) ;
 		    }
