@@ -75,10 +75,12 @@ namespace aldeTor.Render
 		/// </summary>
 		public bool AddSprite(int col, int row, bool flip_x, bool flip_y, Vec3 center){
 			// When full, the batch is flushed only if auto_draw is on and auto_clear then resets
-			// the count. Otherwise the next write goes past max_sprites and overruns pos_data and
-			// img_data.
+			// the count. Otherwise the sprite is not added and false is returned.
 			if (current_sprites >= max_sprites && auto_draw){
 				Draw();
+			}
+			if (current_sprites >= max_sprites){
+				return false;
 			}
 			hw_addsprites(col, row, flip_x, flip_y, center);
 			current_sprites++;
