@@ -41,7 +41,7 @@ namespace aldeTor.Scripting
          string line;
          Regex r = new Regex(@"\s+");
 
-         if(FileHelpers.IsDir(filename))
+         if(!File.Exists(filename) || FileHelpers.IsDir(filename))
             return false;
 
          // get the name
@@ -160,6 +160,7 @@ namespace aldeTor.Scripting
          summary += "# Event Actions\n";
          foreach(ScriptTriggerEvent trigger_event in this.trigger_events)
          {
+            summary += "trigger_event ";
             summary += trigger_event.trigger_name;
             summary += " ";
             summary += trigger_event.instruction.method;
