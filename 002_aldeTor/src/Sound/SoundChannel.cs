@@ -104,6 +104,11 @@ namespace aldeTor.Sound
 		{
 			if (active == true)
 			{
+				if (PSM_SoundPlayer == null)
+				{
+					SoundStop();
+					return;
+				}
 				if (PSM_SoundPlayer.Volume != volume.current_val / 100.0f)
 				{
 					PSM_SoundPlayer.Volume = volume.current_val / 100.0f;
@@ -133,6 +138,7 @@ namespace aldeTor.Sound
 
 		private void hw_play()
 		{
+			hw_stop();
 			if (sound != null)
 			{
 				PSM_SoundPlayer = sound.PSM_Sound.CreatePlayer();
