@@ -208,7 +208,7 @@ namespace aldeTor.Sound
 
       // play the sound on cell sc
       next_id++;
-      sc.SoundPlay(next_id, priority, sound, volume, panning, loop);
+      sc.SoundPlay(next_id, priority, sound, volume * master_volume, panning, loop);
       return next_id;
     }
 
@@ -259,7 +259,7 @@ namespace aldeTor.Sound
       SoundChannel sc;
       if (FindSoundChannel(snd_id, out sc))
       {
-        sc.SoundSetVolume(vol, blend_time);
+        sc.SoundSetVolume(vol * master_volume, blend_time);
       }
     }
 
@@ -314,7 +314,7 @@ namespace aldeTor.Sound
           ((channels[i].mask & channel_mask) > 0)
           )
         {
-          channels[i].SoundSetVolume(vol, blend_time);
+          channels[i].SoundSetVolume(vol * master_volume, blend_time);
         }
       }
     }
@@ -379,7 +379,7 @@ namespace aldeTor.Sound
         {
           if (channels[i].sound.name == name)
           {
-            channels[i].SoundSetVolume(vol, blend_time);
+            channels[i].SoundSetVolume(vol * master_volume, blend_time);
           }
         }
       }
