@@ -106,9 +106,8 @@ namespace aldeTor.Triggers
          Trigger trigger = null;
          if(String.IsNullOrEmpty(name))
             return false;
-         // Unlike SetTrigger, this does not lowercase the name, so callers must pass it in
-         // lowercase.
-         if(!this.triggers.TryGetValue(name, out trigger))
+         // Like SetTrigger, this lowercases the name before the lookup.
+         if(!this.triggers.TryGetValue(name.ToLower(), out trigger))
             return false;
          return trigger.on;
       }
