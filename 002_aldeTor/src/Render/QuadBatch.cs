@@ -165,8 +165,8 @@ namespace aldeTor.Render
 		public bool CheckSpace()
 		{
 			// When the batch is full, auto_draw takes precedence over auto_grow. A flush only
-			// empties the batch if auto_clear is also set. Otherwise the count stays at max and
-			// the next write goes past the buffer.
+			// empties the batch if auto_clear is also set. Otherwise the batch stays full and the
+			// quad is refused.
 			if (current_quads >= max_quads)
 			{
 				// Try to Draw
@@ -188,7 +188,7 @@ namespace aldeTor.Render
 				}
 			}
 			
-			return true;
+			return current_quads < max_quads;
 		}
 
 		//------------------------------
