@@ -403,5 +403,32 @@ namespace tests
 				Assert.Equal(2, Prec.lives);
 			});
 		}
+
+		[Fact]
+		public void TheWizardStillTeleportsWhenThePlayerHidesInTheFarCorner()
+		{
+			GameHarness.StartGame("weaksauce");
+			WizardObject wizard = null;
+			GameHarness.Do(() =>
+			{
+				Prec.current_level = 6 * Game.conf.boss_levels_every - 1;
+				Game.NextLevel();
+				GameHarness.Frame();
+				wizard = Actor<WizardObject>("wizard");
+			});
+			Assert.True(GameHarness.Until(() => wizard.placed, 30));
+			bool teleported = false;
+			GameHarness.Do(() =>
+			{
+				// the top right corner's block holds one spot only, the one the wizard last took
+				var map = Actor<DungeonMapObject>("map").tilemap_asset.map;
+				Prec.player_map_pos.Set(map.width - 2, map.height - 2);
+				wizard.last_map_pos.Set(map.width - 2, map.height - 2);
+				var teleport = new System.Threading.Thread(wizard.Teleport) { IsBackground = true };
+				teleport.Start();
+				teleported = teleport.Join(5000);
+			});
+			Assert.True(teleported);
+		}
 	}
 }
