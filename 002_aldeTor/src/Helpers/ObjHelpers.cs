@@ -1,486 +1,226 @@
 using System;
-using Sce.PlayStation.Core;
-using System.Reflection;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace aldeTor.Helpers
 {
-	public enum ObjFieldType
+	public class ObjHelpers
 	{
-		Null,
-		Field,
-		Property,
-		ArrayElement,
-		DictElement
-	};
-
-	/// <summary>
-	/// Resolves a dotted path such as "a.b[2].c" or "d[key]" to one field, property, array element
-	/// or dictionary entry, which can then be read or written from strings.
-	/// </summary>
-	public class ObjFieldSummary
-	{
-		private string name;
-
-		// object info
-		public ObjFieldType type;
-		public object obj;
-		public Type ft;
-		public FieldInfo fi;
-		public PropertyInfo pi;
-		public MethodInfo set_method;
-		public MethodInfo get_method;
-		public object[] set_args;
-		public Array a;
-		public int array_index;
-		public object dict;
-		public MethodInfo add_method;
-		public object[] add_args;
-		public MethodInfo tryget_method;
-		public object[] tryget_args;
-		public bool field_setup;
-
-		public ObjFieldSummary()
+		/// <summary>
+		/// Returns false when the field cannot be resolved on obj; the value is only assigned after
+		/// a successful lookup.
+		/// </summary>
+		public static bool SetFieldByString(object obj, string field, string value)
 		{
-			this.field_setup = false;
+			bool ret = false;
+			ObjFieldSummary fieldInfo = new ObjFieldSummary();
+			ret = fieldInfo.SetField(obj, field);
+			if (ret == true)
+			{
+				ret = fieldInfo.SetValue(value);
+			}
+			fieldInfo = null;
+			return ret;
 		}
 
-		public ObjFieldSummary(
-			object obj,
-			string field)
+		/// <summary>
+		/// Keys that match no field are skipped silently, so this always returns true.
+		/// </summary>
+		public static bool KeyValuePairsToObjFields(Dictionary<string, string> dict, object obj)
 		{
-			this.SetField(obj, field);
-
-			this.name = field;
+			ObjFieldSummary fieldInfo = new ObjFieldSummary();
+			foreach (var kvp in dict)
+			{
+				if (fieldInfo.SetField(obj, kvp.Key))
+				{
+					fieldInfo.SetValue(kvp.Value);
+				}
+			}
+			return true;
 		}
 
-		public void Reset()
+		/// <summary>
+		/// Fails only when the text cannot be parsed into pairs.
+		/// </summary>
+		public static bool KeyValuePairsToObjFields(string text, string seperator, object obj)
 		{
-			this.field_setup = false;
-
-			this.name = null;
-			this.obj = null;
-			this.ft = null;
-			this.fi = null;
-			this.pi = null;
-			this.set_method = null;
-			this.get_method = null;
-			this.set_args = null;
-			this.a = null;
-			this.array_index = 0;
-			this.dict = null;
-			this.add_method = null;
-			this.add_args = null;
-			this.tryget_method = null;
-			this.tryget_args = null;
-	}
-
-		public bool SetField(object obj, string field)
-		{
-			// On failure field_setup is false and SetValue and GetValue return false.
-			this.field_setup = this.setupfield(obj, field);
-			return this.field_setup;
+			bool ret = false;
+			Dictionary<string, string> dict = new Dictionary<string, string>();
+			ret = FileHelpers.ParseKeyValuePairs(text, seperator, ref dict);
+			if (ret == true)
+			{
+				ret = KeyValuePairsToObjFields(dict, obj);
+			}
+			dict = null;
+			return ret;
 		}
 
-		bool setupfield(object obj, string field)
+		// Recursive.
+		// If type is specified use that one instead of <T>
+		public static bool ObjFieldsToKeyValuePairs<T>(T obj, ref Dictionary<string, string> dictionary, string prefix, Type type)
 		{
-			string sfield;
-			string sfield_rest;
-
-			string[] FIELD_ARRAY_DELIM = { "[", "]" };
-			int array_ndx = -1;
-			string array_ndx_str = "";
-
-			// initialize all stuff
-			this.Reset();
-
-			// find first dot pos
-			int dot_pos = field.IndexOf('.');
-
-			// get current field name ("<name>.<name>") -> "<name>"
-			if (dot_pos < 0)
+			// A passed type wins over T, which lets recursion describe elements boxed as object by
+			// their declared type.
+			if (null == type)
 			{
-				sfield = field;
-				sfield_rest = String.Empty;
+				type = typeof(T);
 			}
-			else
+			if (null == dictionary)
 			{
-				// only ok if its a dict element
-				int bra_pos = field.IndexOf('[');
-				// A dot before any bracket splits at the dot; otherwise the cut comes after "]",
-				// which skips the dot that follows.
-				if (bra_pos < 0 || (bra_pos > dot_pos))
-				{
-					sfield = field.Substring(0, dot_pos);
-					sfield_rest = field.Substring(dot_pos+1);
-				}
-				else
-				{
-					int ket_pos = field.IndexOf(']');
-					sfield = field.Substring(0, ket_pos+1);
-					if (field.Length > ket_pos + 1)
-					{
-						sfield_rest = field.Substring(ket_pos+2);
-					}
-					else
-					{
-						sfield_rest = String.Empty;
-					}
-				}
+				dictionary = new Dictionary<string, string>();
 			}
 
-			// found index spec
-			string[] array_ndx_split = sfield.Split(FIELD_ARRAY_DELIM, StringSplitOptions.None);
-			sfield = array_ndx_split[0];
-			if (array_ndx_split.GetLength(0) > 1)
+			// check the type
+			// if primitive, can be converted to a key/value pair
+			bool is_primative = (type.IsPrimitive || type == typeof(string) || type.IsEnum);
+			if (is_primative)
 			{
-				// try indexing arrays first
-				if (!Int32.TryParse(array_ndx_split[1], out array_ndx))
+				// Null primitives and strings add no entry, yet still count as success.
+				if (obj != null)
 				{
-					// nope, probably string index
-					array_ndx = -1;
+					dictionary[prefix] = obj.ToString();
 				}
-
-				// save string
-				array_ndx_str = array_ndx_split[1];
-			}
-
-			// look for first field index
-			// get type of object
-			Type ooftype = obj.GetType();
-
-			// get field
-			FieldInfo fieldi = ooftype.GetField(sfield);
-
-			// if i couldnt find the field, perhaps its a property?
-			if (fieldi == null)
-			{
-				PropertyInfo propi = ooftype.GetProperty(sfield);
-
-				if (propi == null)
-				{
-					return false;
-				}
-				
-				// get setter and getter methods
-				MethodInfo set_methodi = propi.GetSetMethod();
-				MethodInfo get_methodi = propi.GetGetMethod();
-
-				// indexing into a property value is not supported
-				if (array_ndx_split.GetLength(0) > 1)
-				{
-					return false;
-				}
-
-				// more names follow, so continue inside the property value
-				if (!string.IsNullOrEmpty(sfield_rest))
-				{
-					if (get_methodi == null)
-					{
-						return false;
-					}
-					object prop_obj = get_methodi.Invoke(obj, null);
-					if (prop_obj == null)
-					{
-						return false;
-					}
-					return this.SetField(prop_obj, sfield_rest);
-				}
-
-				// save prop info
-				this.type = ObjFieldType.Property;
-				this.pi = propi;
-				this.obj = obj;
-
-				// sanity check on return
-				this.set_method = set_methodi;
-				this.get_method = get_methodi;
-				this.set_args = new object[1];
-
 				return true;
 			}
 
-			// otherwise, deal with field
-			// get ref to field value object type
-			Type oftypei = fieldi.FieldType;
-
-			// if this is a field element?
-			if (oftypei.IsArray)
+			// okay, it's not an integer/string/etc
+			if (String.IsNullOrEmpty(prefix))
 			{
-				// cant index into an array without index type of array
-				if (array_ndx < 0)
-				{
-					return false;
-				}
-
-				// get ptr to array object.
-				obj = fieldi.GetValue(obj);
-
-				Array arr = (Array)obj;
-
-				// check array index
-				if (array_ndx >= arr.GetLength(0))
-				{
-					return false;
-				}
-
-				// update field type
-				oftypei = oftypei.GetElementType();
-
-				// this is the end of the line if theres no more names
-				if (string.IsNullOrEmpty(sfield_rest))
-				{
-					// update field info
-					this.type = ObjFieldType.ArrayElement;
-					this.ft = oftypei;
-					this.array_index = array_ndx;
-					this.a = arr;
-					return true;
-				}
-
-				// next field is actually a field inside an obj inside the array
-				obj = arr.GetValue(array_ndx);
-				// Missing array elements are created on the way so deeper names can be set.
-				if (obj == null)
-				{
-					obj = Activator.CreateInstance(oftypei);
-					arr.SetValue(obj, array_ndx);
-				}
-
-				// update 
-				oftypei = obj.GetType();
+				prefix = "";
+			}
+			else
+			{
+				// Nested fields get dotted keys, e.g. "pos.x"; arrays and dictionaries add "[i]"
+				// or "[key]", e.g. "items[2].id".
+				prefix += ".";
 			}
 
-			// handle dict types
-			if (oftypei.IsGenericType)
+			object tmp;
+			FieldInfo[] fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance);
+			foreach (var field in fields)
 			{
-				Type oftypei_gen = oftypei.GetGenericTypeDefinition();
-
-				// see if its a dict
-				if (oftypei_gen == typeof(Dictionary<,>))
+				if (field.IsPublic)
 				{
-					// get the dict types
-					Type[] dict_types = oftypei.GetGenericArguments();
-					object[] key = new object[2];
-					if (dict_types[0].IsEnum)
+					tmp = field.GetValue(obj);
+					Type field_type = field.FieldType;
+
+					if (field_type.IsArray)
 					{
-						// Dictionary keys are parsed from the bracket text into the key type.
-						key[0] = Enum.Parse(dict_types[0], array_ndx_str);
+						Type elem_type = field_type.GetElementType();
+						Array array = (System.Array)tmp;
+						int length = (array == null) ? 0 : array.GetLength(0);
+						for (int i = 0; i < length; i++)
+						{
+							object item = array.GetValue(i);
+							ObjFieldsToKeyValuePairs(item, ref dictionary, prefix + field.Name + "[" + i + "]", elem_type);
+						}
+					}
+					else if (field_type.IsGenericType)
+					{
+						Type generic_type = field_type.GetGenericTypeDefinition();
+						// Only Dictionary<,> is expanded; other generic fields such as List<T>
+						// produce no keys.
+						if (generic_type == typeof(Dictionary<,>))
+						{
+							object obj_tmp = field.GetValue(obj);
+
+							Type[] generic_args = field_type.GetGenericArguments();
+							field_type.GetInterface("IEnumerable", true);
+
+							var enumerator = (System.Collections.IEnumerable)obj_tmp;
+							foreach (dynamic item in enumerator)
+							{
+								string key = item.Key.ToString();
+
+								ObjFieldsToKeyValuePairs(item.Value, ref dictionary, prefix + field.Name + "[" + key + "]", generic_args[1]);
+							}
+						}
 					}
 					else
 					{
-						key[0] = Convert.ChangeType(array_ndx_str, dict_types[0]);
-					}
-
-					// get the dict
-					object dictobj = fieldi.GetValue(obj);
-
-					// no more? probably trying to add an element to the dict
-					if (String.IsNullOrEmpty(sfield_rest))
-					{
-						// update field info
-						this.type = ObjFieldType.DictElement;
-						this.dict = dictobj;
-						this.ft = dict_types[1];
-						this.add_method = oftypei.GetMethod("set_Item");
-						this.add_args = new object[2];
-						this.add_args[0] = key[0];
-						this.tryget_method = oftypei.GetMethod("TryGetValue");
-						this.tryget_args = new object[2];
-						this.tryget_args[0] = key[0];
-						this.tryget_args[1] = null;
-						return true;
-					}
-
-					// check if key already exists
-					MethodInfo tryget = oftypei.GetMethod("TryGetValue");
-					key[1] = null;
-					tryget.Invoke(dictobj, key);
-
-					// access item by key
-					obj = key[1];
-					// Missing intermediate dictionary values are created and added.
-					if (obj == null)
-					{
-						// doesnt exist, need to create and assign one
-						obj = Activator.CreateInstance(dict_types[1]);
-
-						key[1] = obj;
-
-						MethodInfo add = oftypei.GetMethod("Add");
-						add.Invoke(dictobj, key);
-					}
-
-					// loop on
-					oftypei = obj.GetType();
-					array_ndx = 0;
-				}
-			}
-			
-			// done yet?
-			if (!string.IsNullOrEmpty(sfield_rest))
-			{
-				// For arrays and dictionaries obj already points at the element; only plain fields
-				// need reading here.
-				if (array_ndx < 0)
-				{
-					object old_obj = obj;
-
-					// next field is actually a field inside an obj inside the obj..
-					obj = fieldi.GetValue(obj);
-					if (obj == null)
-					{
-						obj = Activator.CreateInstance(fieldi.FieldType);
-						fieldi.SetValue(old_obj, obj);
+						ObjFieldsToKeyValuePairs(tmp, ref dictionary, prefix + field.Name, field_type);
 					}
 				}
-
-				// recur
-				return this.SetField(obj, sfield_rest);
 			}
-
-			// save info for field
-			this.type = ObjFieldType.Field;
-			this.obj = obj;
-			this.fi = fieldi;
-			this.ft = oftypei;
-
 			return true;
 		}
 
-		public bool SetValue(string value)
+		public static bool ObjFieldsToKeyValuePairs<T>(T obj, string separator, ref string text)
 		{
-			if (!this.field_setup)
+			Dictionary <string, string> dict = null;
+			// Null prefix and type start at the root with typeof(T).
+			if (false == ObjFieldsToKeyValuePairs(obj, ref dict, null, null))
 			{
 				return false;
 			}
-
-			switch (this.type)
+			text = "";
+			foreach (var kvp in dict)
 			{
-			case ObjFieldType.Field:
-				if (this.ft.IsEnum)
-				{
-					this.fi.SetValue(this.obj, Enum.Parse(this.ft, value));
-				}
-				else
-				{
-					// Values are converted with Convert.ChangeType, so only IConvertible targets
-					// work.
-					this.fi.SetValue(this.obj, System.Convert.ChangeType(value, this.ft));
-				}
-				break;
-
-			case ObjFieldType.Property:
-				if (this.pi.PropertyType.IsEnum)
-				{
-					this.set_args[0] = Enum.Parse(this.pi.PropertyType, value);
-				}
-				else
-				{
-					this.set_args[0] = Convert.ChangeType(value, this.pi.PropertyType);
-				}
-				this.set_method.Invoke(this.obj, this.set_args);
-				break;
-
-			case ObjFieldType.ArrayElement:
-				if (this.ft.IsEnum)
-				{
-					this.a.SetValue(Enum.Parse(this.ft, value), this.array_index);
-				}
-				else
-				{
-					this.a.SetValue(Convert.ChangeType(value, this.ft), this.array_index);
-				}
-				break;
-
-			case ObjFieldType.DictElement:
-				if (this.ft.IsEnum)
-				{
-					this.add_args[1] = Enum.Parse(this.ft, value);
-				}
-				else
-				{
-					this.add_args[1] = Convert.ChangeType(value, this.ft);
-				}
-				this.add_method.Invoke(this.dict, this.add_args);
-				break;
+				text = text + kvp.Key + separator + kvp.Value + "\n";
 			}
-
+			dict = null;
 			return true;
 		}
 
-		public bool GetValue<T>(ref T val)
+		public static void Copy(object src, object dst)
 		{
-			object obj;
-
-			if (!this.field_setup)
+			Type type = src.GetType();
+			FieldInfo[] fields = type.GetFields();
+			foreach (var field in fields)
 			{
-				return false;
+			}
+		}
+
+		public static Type GetType(string typeName)
+		{
+			Type type = Type.GetType(typeName);
+			if (type != null) {
+				return type;
 			}
 
-			switch (this.type)
-			{
-			case ObjFieldType.Field:
-				obj = this.fi.GetValue(this.obj);
-				break;
-			case ObjFieldType.Property:
-				obj = this.get_method.Invoke(this.obj, null);
-				break;
-			case ObjFieldType.ArrayElement:
-				obj = this.a.GetValue(this.array_index);
-				break;
-			case ObjFieldType.DictElement:
-				object valitem = null;
-				this.tryget_args[1] = valitem;
-				if (!(bool)this.tryget_method.Invoke(this.dict, this.tryget_args))
-				{
-					return false;
+			foreach(var assembly in AppDomain.CurrentDomain.GetAssemblies()) {
+				type = assembly.GetType(typeName);
+				if (type != null) {
+					return type;
 				}
-				obj = this.tryget_args[1];
-				break;
-			default:
-				obj = this.fi.GetValue(this.obj);
-				break;
 			}
-
-			// The target type comes from val's current value, so val must not be null.
-			val = (T)Convert.ChangeType(obj, val.GetType());
-
-			return true;
+			return null;
 		}
 
-		public bool IncrementValue(float increment)
+		/// <summary>
+		/// Treats enum values as 0..count-1, so it fits only enums with contiguous values from
+		/// zero.
+		/// </summary>
+		public static int StepEnumInt(Type enum_type, int start_val, int step, bool loop)
 		{
-			float val = 0.0f;
+			int ret = start_val + step;
 
-			if (!this.field_setup)
-			{
-				return false;
+			int max = Enum.GetValues(enum_type).GetLength(0);
+
+			if ((ret >= 0) && (ret < max)) {
+				return ret;
 			}
 
-			// increment value
-			this.GetValue(ref val);
-			val += increment;
-			this.SetValue(val.ToString());
-
-			return true;
-		}
-
-		public bool IncrementValue(int increment)
-		{
-			int val = 0;
-
-			if (!this.field_setup)
-			{
-				return false;
+			if (ret >= max) {
+				if (loop == true) {
+					// With 4 values, 2 + 3 = 5 wraps to 1.
+					ret %= max;
+				} else {
+					ret = max - 1;
+				}
+			}
+			// With loop, -1 becomes 3 for 4 values; larger negative steps keep adding max until
+			// non-negative.
+			while (ret < 0) {
+				if (loop == true) {
+					ret = max + ret;
+				} else {
+					ret = 0;
+				}
 			}
 
-			// increment value
-			this.GetValue(ref val);
-			val += increment;
-			this.SetValue(val.ToString());
-
-			return true;
+			return ret;
 		}
+
 	}
 }
