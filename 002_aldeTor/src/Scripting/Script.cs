@@ -41,7 +41,7 @@ namespace aldeTor.Scripting
          string line;
          Regex r = new Regex(@"\s+");
 
-         if(!File.Exists(filename) || FileHelpers.IsDir(filename))
+         if(!File.Exists(filename))
             return false;
 
          // get the name
