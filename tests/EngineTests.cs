@@ -3,6 +3,7 @@ using System.IO;
 using aldeTor;
 using aldeTor.Assets;
 using aldeTor.GameObjects;
+using aldeTor.Input;
 using aldeTor.Mathematics;
 using aldeTor.Scripting;
 using aldeTor.TileMaps;
@@ -110,6 +111,24 @@ namespace tests
 			Assert.True(hall.GetScript("guard", out script));
 			Assert.False(assets.Find("guard", ref script));
 			Directory.Delete(root, true);
+		}
+
+		[Fact]
+		public void AStickHeldInRangeCountsItsHoldOnceAFrame()
+		{
+			// as Game maps the stick onto the player's right
+			Analog stick = new Analog();
+			Digital right = new Digital();
+			InputMap map = new InputMap(stick, right, InputMapModeEnum.ADD, 0.51f, 1.0f);
+			stick.val = 1f;
+			for (int i = 0; i < 3; i++)
+				map.Loop(16);
+			Assert.Equal(1u, right.pressed);
+			Assert.Equal(48u, right.held);
+			stick.val = 0.5f;
+			map.Loop(16);
+			Assert.Equal(1u, right.released);
+			Assert.Equal(0u, right.held);
 		}
 
 		[Fact]

@@ -157,8 +157,7 @@ namespace aldeTor.Input {
 
 			// held tracking
 			if (status) {
-				// While status stays on, held grows by 2 x time_delta per call, because it is also
-				// added again below.
+				// While status stays on, held grows by time_delta per call.
 				a2d_info.held		+= time_delta;
 			} else {
 				a2d_info.held		= 0;
@@ -172,7 +171,6 @@ namespace aldeTor.Input {
 					dst.Release();
 				}
 			}else if (status) {
-				a2d_info.held		+= time_delta;
 				dst.held			= Math.Max(a2d_info.held, dst.held);
 			}
 
