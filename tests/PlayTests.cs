@@ -1,6 +1,7 @@
 using System;
 using aldeTor;
 using aldeTor.GameObjects;
+using aldeTor.Scripting;
 using aldeTor.Scenes;
 using aldeTor.TileMaps;
 using GamePlay;
@@ -93,6 +94,37 @@ namespace tests
 				Assert.Contains("$10", hud.text);
 				Assert.True(Scene.FindSceneActor("points", ref points));
 				Assert.Equal("+10", points.text);
+			});
+		}
+
+		[Fact]
+		public void TheFollowCameraWaitsForThePlayerAndThenFollowsHim()
+		{
+			CameraScriptEngine follow = new CameraScriptEngine();
+			OrthoCameraObject camera = new OrthoCameraObject();
+			VelocityObject place = null;
+			camera.CreateKid(ref place);
+			follow.parent_object = camera;
+			ScriptInstructionState state = new ScriptInstructionState();
+			uint elapsed = 0;
+
+			// the title has a map and no player yet
+			GameHarness.ToTitle();
+			GameHarness.Do(() =>
+			{
+				Assert.Equal(eScriptReturnCode.Wait, follow.follow_player(state, ref elapsed, new string[0]));
+				state.loops = 1;
+				Assert.Equal(eScriptReturnCode.Wait, follow.follow_player(state, ref elapsed, new string[0]));
+			});
+
+			GameHarness.StartGame("weaksauce");
+			GameHarness.Do(() =>
+			{
+				state.loops = 2;
+				Assert.Equal(eScriptReturnCode.Wait, follow.follow_player(state, ref elapsed, new string[0]));
+				GameSpriteObject player = null;
+				Assert.True(Scene.FindSceneActor("player", ref player));
+				Assert.Equal((float)Math.Floor(player.center.x), place.trans.val.x);
 			});
 		}
 

@@ -20,8 +20,9 @@ namespace aldeTor.Scripting
         private bool lock_top;
 
         /// <summary>
-        /// Keeps the camera near the player and inside the map. Setup happens on the first loop,
-        /// and a missing map or player just retries.
+        /// Keeps the camera near the player and inside the map. Setup happens on the first loop
+        /// and again on each loop until the player is found, and a missing map or player just
+        /// retries.
         /// </summary>
         public eScriptReturnCode follow_player(ScriptInstructionState instruction_state, ref uint elapsed_time, string[] args)
         {
@@ -29,7 +30,7 @@ namespace aldeTor.Scripting
             {
                 return eScriptReturnCode.Wait;
             }
-            if (instruction_state.loops == 0u)
+            if (instruction_state.loops == 0u || this.player == null)
             {
                 this.ir = Engine.input.game_input.player_input[0];
                 this.camera = (OrthoCameraObject)this.parent_object;
