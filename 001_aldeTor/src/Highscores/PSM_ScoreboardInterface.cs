@@ -49,8 +49,10 @@ namespace Highscores
         // Application token used to initialize and access the scoreboard service.
         static string appToken = "YOUR_APP_TOKEN";
 
-        // This is the data that is parsed from the scoreboard returns
-        static NetworkResponseData scoreboardData = null;
+        // This is the data that is parsed from the scoreboard returns; each callback thread has
+        // its own, so a refresh and a score submission answered at once don't overwrite each other.
+        [ThreadStatic]
+        static NetworkResponseData scoreboardData;
 
         /// <summary>
         /// Modes polled by Go. Every mode listed here needs entries in psm_scoreboards,
@@ -328,7 +330,17 @@ namespace Highscores
             Engine.DebugConsoleWriteLine("Start Parse scoreboard result!");
 
             var request = rs.AsyncState as NetworkRequest;
-            var response = request.EndGetResponse(rs);
+            NetworkResponse response;
+            try
+            {
+                response = request.EndGetResponse(rs);
+            }
+            catch (Exception e)
+            {
+                Engine.DebugConsoleWriteLine("Error: " + e.Message);
+                refresh_pending = false;
+                return;
+            }
             var streamReader = response.GetStreamReader();
 
             string streamReaderResultToString = streamReader.ReadToEnd();
@@ -385,9 +397,13 @@ namespace Highscores
 
             Engine.DebugConsoleWriteLine("scoreboard");
 
-            // If the reply has no entry for this token, scoreboard stays null and the loop below
-            // throws.
-            scoreboards.TryGetValue(psm_scoreboards[table].scoreboardToken, out scoreboard);
+            // A reply with no entry for this token leaves the local table unchanged.
+            if (scoreboards.TryGetValue(psm_scoreboards[table].scoreboardToken, out scoreboard) == false)
+            {
+                Engine.DebugConsoleWriteLine("Error: No scoreboard in reply!");
+                refresh_pending = false;
+                return;
+            }
 
             foreach (KeyValuePair<string, List<NetworkResponseData.ScoreData>> itr2 in scoreboard)
             {
@@ -471,7 +487,18 @@ namespace Highscores
             Engine.DebugConsoleWriteLine("OnSetScore()");
 
             var request = rs.AsyncState as NetworkRequest;
-            var response = request.EndGetResponse(rs);
+            NetworkResponse response;
+            try
+            {
+                response = request.EndGetResponse(rs);
+            }
+            catch (Exception e)
+            {
+                Engine.DebugConsoleWriteLine("Error: " + e.Message);
+                submit_score = -1;
+                submit_pending = false;
+                return;
+            }
             var streamReader = response.GetStreamReader();
 
             string result = streamReader.ReadToEnd();
