@@ -1,8 +1,8 @@
 using System;
 using aldeTor;
 using aldeTor.GameObjects;
-using aldeTor.Scripting;
 using aldeTor.Scenes;
+using aldeTor.Scripting;
 using aldeTor.TileMaps;
 using GamePlay;
 using Xunit;
